@@ -1,0 +1,417 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using SPACommon;
+using SPAInternal;
+using DateTimePicker = ActiproSoftware.Windows.Controls.Calendar.DateTimePicker;
+
+namespace SPA.Windows
+{
+    public partial class CriteriaSettingsWindow : Window
+    {
+        /// <summary>
+        /// The caller's list. The OK handler writes values back into these same objects.
+        /// </summary>
+        private System.Collections.Generic.List<SPACommon.CriteriaInput> inputs;
+        private ITaskProvider taskProvider;
+        private System.Collections.Generic.List<SPACommon.CriteriaFieldDefinition> fields;
+        private int rowCount;
+        private ObservableCollection<CriteriaOperator> operatorList;
+
+        public System.Collections.Generic.List<SPACommon.CriteriaInput> Inputs
+        {
+            get { return this.inputs; }
+        }
+
+        public CriteriaSettingsWindow(System.Collections.Generic.List<SPACommon.CriteriaInput> inputs, ITaskProvider taskProvider)
+        {
+            this.operatorList = new ObservableCollection<CriteriaOperator>();
+            this.operatorList.Add(new CriteriaOperator(SPACommon.CriteriaOperatorType.Equals, "="));
+            this.operatorList.Add(new CriteriaOperator(SPACommon.CriteriaOperatorType.GreaterThan, ">"));
+            this.operatorList.Add(new CriteriaOperator(SPACommon.CriteriaOperatorType.GreaterThanOrEqualTo, ">="));
+            this.operatorList.Add(new CriteriaOperator(SPACommon.CriteriaOperatorType.LessThan, "<"));
+            this.operatorList.Add(new CriteriaOperator(SPACommon.CriteriaOperatorType.LessThanOrEqualTo, "<="));
+            this.operatorList.Add(new CriteriaOperator(SPACommon.CriteriaOperatorType.NotEquals, "<>"));
+            this.inputs = inputs;
+            this.taskProvider = taskProvider;
+            this.InitializeComponent();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            ThreadStart method = null;
+            ColumnDefinition definition = new ColumnDefinition();
+            ColumnDefinition definition2 = new ColumnDefinition();
+            definition.Width = new GridLength(150.0);
+            // Column 0 holds labels at a fixed 150 px. Column 1 sizes to its editor.
+            definition2.Width = new GridLength(0.0, GridUnitType.Auto);
+            this.gridCriteriaParameters.Margin = new Thickness(5.0);
+            this.gridCriteriaParameters.ColumnDefinitions.Add(definition);
+            this.gridCriteriaParameters.ColumnDefinitions.Add(definition2);
+            if (this.taskProvider != null)
+            {
+                this.fields = this.taskProvider.GetCustomFields();
+            }
+            else
+            {
+                App.ShowErrorBox("No projects are configured in the Projects tree.  Please add at least one project so that the Analyzer may load custom fields.");
+                // The close is queued so it runs after this Loaded handler returns, not during it.
+                Dispatcher dispatcher = base.Dispatcher;
+                if (method == null)
+                {
+                    method = delegate {
+                        base.DialogResult = false;
+                        base.Close();
+                    };
+                }
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, method);
+                return;
+            }
+            System.Collections.Generic.List<SPACommon.CriteriaInput> inputs = new System.Collections.Generic.List<SPACommon.CriteriaInput>();
+            // True while a run of sub-typed inputs is being collected.
+            bool flag = false;
+            using (System.Collections.Generic.List<SPACommon.CriteriaInput>.Enumerator enumerator = this.inputs.GetEnumerator())
+            {
+                while (enumerator.MoveNext())
+                {
+                    SPACommon.CriteriaInput item = enumerator.Current;
+                    // Consecutive inputs with any subtype other than None form one group, even if
+                    // their subtypes differ. For [A None, B Between, C Between, D None], the
+                    // result is a row for A, one BetweenControl for [B, C], then a row for D.
+                    if (item.SubType != SPACommon.CriteriaSubType.None)
+                    {
+                        if (!flag)
+                        {
+                            flag = true;
+                        }
+                        inputs.Add(item);
+                        continue;
+                    }
+                    // A plain input ends the current group. The group is flushed first so its row
+                    // comes before this input's row.
+                    if (flag)
+                    {
+                        this.HandleSubType(inputs);
+                        inputs = new System.Collections.Generic.List<SPACommon.CriteriaInput>();
+                        flag = false;
+                    }
+                    this.AddInput(item);
+                }
+            }
+            // Flushes a group that runs to the end of the list.
+            if (flag)
+            {
+                this.HandleSubType(inputs);
+            }
+            this.gridCriteriaParameters.InvalidateArrange();
+            this.gridCriteriaParameters.UpdateLayout();
+            base.InvalidateArrange();
+            base.UpdateLayout();
+        }
+
+        private void HandleSubType(System.Collections.Generic.List<SPACommon.CriteriaInput> inputs)
+        {
+            // The first input's subtype decides the control for the whole group.
+            if (inputs[0].SubType == SPACommon.CriteriaSubType.Between)
+            {
+                BetweenControl element = new BetweenControl();
+                element.Inputs = inputs;
+                // The list tag lets ButtonOK_Click tell this control apart from single-input
+                // editors, which carry a CriteriaInput tag.
+                element.Tag = inputs;
+                RowDefinition definition = new RowDefinition();
+                this.gridCriteriaParameters.RowDefinitions.Add(definition);
+                Thickness thickness = new Thickness(5.0);
+                element.Margin = thickness;
+                Grid.SetRow(element, this.rowCount);
+                Grid.SetColumn(element, 0);
+                Grid.SetColumnSpan(element, 2);
+                this.gridCriteriaParameters.Children.Add(element);
+                this.rowCount++;
+            }
+        }
+
+        private void AddInput(SPACommon.CriteriaInput input)
+        {
+            TextBlock element = new TextBlock();
+            element.Text = input.InputName + ":";
+            element.Visibility = Visibility.Visible;
+            RowDefinition definition = new RowDefinition();
+            this.gridCriteriaParameters.RowDefinitions.Add(definition);
+            Thickness thickness = new Thickness(5.0);
+            // A CheckBox shows its own name as content, so it gets no separate label. Column 0
+            // stays empty on that row.
+            if (input.InputType != SPACommon.CriteriaInputType.CheckBox)
+            {
+                element.Margin = thickness;
+                Grid.SetRow(element, this.rowCount);
+                Grid.SetColumn(element, 0);
+                this.gridCriteriaParameters.Children.Add(element);
+            }
+            switch (input.InputType)
+            {
+                // StandardText, Numeric, Integer and any other type not listed all get a plain
+                // TextBox. ButtonOK_Click parses the text according to InputType.
+                default:
+                {
+                    TextBox box = new TextBox();
+                    box.Tag = input;
+                    if (input.InputValue != null)
+                    {
+                        box.Text = input.InputValue.ToString();
+                    }
+                    Grid.SetRow(box, this.rowCount);
+                    Grid.SetColumn(box, 1);
+                    box.Margin = thickness;
+                    this.gridCriteriaParameters.Children.Add(box);
+                    break;
+                }
+                case SPACommon.CriteriaInputType.Date:
+                {
+                    DateTimePicker picker = new DateTimePicker();
+                    picker.Tag = input;
+                    // A null or empty value shows today's date. A string value is parsed with the
+                    // current culture.
+                    if ((input.InputValue != null) && (input.InputValue.ToString().Length > 0))
+                    {
+                        picker.Value = new DateTime?(Convert.ToDateTime(input.InputValue));
+                    }
+                    else
+                    {
+                        picker.Value = new DateTime?(DateTime.Today);
+                    }
+                    Grid.SetRow(picker, this.rowCount);
+                    Grid.SetColumn(picker, 1);
+                    picker.Margin = thickness;
+                    this.gridCriteriaParameters.Children.Add(picker);
+                    break;
+                }
+                case SPACommon.CriteriaInputType.CheckBox:
+                {
+                    CheckBox checkBox = new CheckBox();
+                    checkBox.Content = input.InputName;
+                    checkBox.Tag = input;
+                    checkBox.Width += 50.0;
+                    if ((input.InputValue != null) && (input.InputValue.ToString().Length > 0))
+                    {
+                        // The box stays unchecked when there is no value. Convert.ToBoolean throws
+                        // on text other than true or false.
+                        checkBox.IsChecked = new bool?(Convert.ToBoolean(input.InputValue));
+                    }
+                    Grid.SetRow(checkBox, this.rowCount);
+                    Grid.SetColumn(checkBox, 1);
+                    checkBox.Margin = thickness;
+                    this.gridCriteriaParameters.Children.Add(checkBox);
+                    break;
+                }
+                case SPACommon.CriteriaInputType.CriteriaOperatorBox:
+                {
+                    ComboBox box2 = new ComboBox();
+                    box2.Tag = input;
+                    // All operator boxes share one list. SelectedValue is matched against
+                    // OperatorType.
+                    box2.ItemsSource = this.operatorList;
+                    box2.DisplayMemberPath = "CriteriaOperatorText";
+                    box2.SelectedValuePath = "OperatorType";
+                    if ((input.InputValue != null) && (input.InputValue.ToString().Length > 0))
+                    {
+                        // A non-empty value must unbox to the operator type, or this cast throws.
+                        SPACommon.CriteriaOperatorType type = (SPACommon.CriteriaOperatorType) input.InputValue;
+                        box2.SelectedValue = type;
+                    }
+                    Grid.SetRow(box2, this.rowCount);
+                    Grid.SetColumn(box2, 1);
+                    box2.Margin = thickness;
+                    this.gridCriteriaParameters.Children.Add(box2);
+                    break;
+                }
+                case SPACommon.CriteriaInputType.CustomField:
+                {
+                    SPACommon.CriteriaFieldDefinition fieldDef = input.FieldDef;
+                    if (fieldDef == null)
+                    {
+                        fieldDef = SPACommon.CriteriaUtils.GetFieldDefinition(input);
+                    }
+                    ComboBox fieldBox = new ComboBox();
+                    // The resolved definition is written back so the OK handler finds FieldDef
+                    // set.
+                    input.FieldDef = fieldDef;
+                    fieldBox.Tag = input;
+                    fieldBox.ItemsSource = this.fields.ToObservableCollection<SPACommon.CriteriaFieldDefinition>();
+                    fieldBox.DisplayMemberPath = "Name";
+                    // Selection is matched by Name, so SelectedValue is a name string rather than
+                    // a definition object.
+                    fieldBox.SelectedValuePath = "Name";
+                    fieldBox.SelectedValue = fieldDef.Name;
+                    Grid.SetRow(fieldBox, this.rowCount);
+                    Grid.SetColumn(fieldBox, 1);
+                    fieldBox.Margin = thickness;
+                    this.gridCriteriaParameters.Children.Add(fieldBox);
+                    break;
+                }
+            }
+            // Incremented once per input, matching the one RowDefinition added above.
+            this.rowCount++;
+        }
+
+        private void ButtonOK_Click(object sender, RoutedEventArgs e)
+        {
+            bool flag = false;
+            string str = "";
+            foreach (UIElement element in this.gridCriteriaParameters.Children)
+            {
+                // Labels are TextBlocks, not Controls, so only editors are visited.
+                if (element is Control)
+                {
+                    Control control = element as Control;
+                    if (control.Tag != null)
+                    {
+                        foreach (SPACommon.CriteriaInput input in this.inputs)
+                        {
+                            SPACommon.CriteriaInput tag = control.Tag as SPACommon.CriteriaInput;
+                            System.Collections.Generic.List<SPACommon.CriteriaInput> list2 = control.Tag as System.Collections.Generic.List<SPACommon.CriteriaInput>;
+                            // Inputs are matched to editors by reference, through the Tag set in
+                            // AddInput.
+                            if ((tag != null) && (tag == input))
+                            {
+                                switch (input.InputType)
+                                {
+                                    case SPACommon.CriteriaInputType.CheckBox:
+                                    {
+                                        CheckBox box = (CheckBox) control;
+                                        // IsChecked is never null here because the CheckBox is not
+                                        // three-state.
+                                        input.InputValue = box.IsChecked.Value;
+                                        break;
+                                    }
+
+                                    case SPACommon.CriteriaInputType.Date:
+                                    {
+                                        DateTimePicker picker = (DateTimePicker) control;
+                                        // An empty picker stores null.
+                                        input.InputValue = picker.Value;
+                                        break;
+                                    }
+
+                                    case SPACommon.CriteriaInputType.StandardText:
+                                    {
+                                        TextBox box2 = control as TextBox;
+                                        input.InputValue = box2.Text;
+                                        break;
+                                    }
+
+                                    case SPACommon.CriteriaInputType.Numeric:
+                                    {
+                                        TextBox box3 = control as TextBox;
+                                        if (box3.Text.Length > 0)
+                                        {
+                                            double result = 0.0;
+                                            // The text is parsed with the current culture. On
+                                            // failure, the old InputValue is kept and an error is
+                                            // added.
+                                            if (double.TryParse(box3.Text, out result))
+                                            {
+                                                input.InputValue = result;
+                                            }
+                                            else
+                                            {
+                                                flag = true;
+                                                str = str + "Not a valid number for parameter: " + input.InputName;
+                                                str = str + Environment.NewLine;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            // Empty text stores a boxed int 0, not a double.
+                                            input.InputValue = 0;
+                                        }
+                                        break;
+                                    }
+                                    case SPACommon.CriteriaInputType.Integer:
+                                    {
+                                        TextBox box5 = control as TextBox;
+                                        if (box5.Text.Length > 0)
+                                        {
+                                            int number = 0;
+                                            // Text such as "3.5" fails here and is reported as not
+                                            // a valid number.
+                                            if (int.TryParse(box5.Text, out number))
+                                            {
+                                                input.InputValue = number;
+                                            }
+                                            else
+                                            {
+                                                flag = true;
+                                                str = str + "Not a valid number for parameter: " + input.InputName;
+                                                str = str + Environment.NewLine;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            input.InputValue = 0;
+                                        }
+                                        break;
+                                    }
+                                    case SPACommon.CriteriaInputType.CriteriaOperatorBox:
+                                    case SPACommon.CriteriaInputType.CustomField:
+                                    {
+                                        ComboBox box4 = (ComboBox) control;
+                                        if (box4.SelectedValue == null)
+                                        {
+                                            flag = true;
+                                            str = str + "Not a valid selection for parameter: " + input.InputName;
+                                            str = str + Environment.NewLine;
+                                        }
+                                        else if (box4.SelectedValue is SPACommon.CriteriaFieldDefinition)
+                                        {
+                                            input.FieldDef = box4.SelectedValue as SPACommon.CriteriaFieldDefinition;
+                                        }
+                                        else
+                                        {
+                                            // With SelectedValuePath set, this is the OperatorType
+                                            // or the field's Name string, so this branch is the
+                                            // one normally taken.
+                                            input.InputValue = box4.SelectedValue;
+                                            if (input.FieldDef != null)
+                                            {
+                                                input.FieldDef.Name = box4.SelectedValue.ToString();
+                                                // The selected name must match a CriteriaFieldType
+                                                // member, or Enum.Parse throws ArgumentException.
+                                                input.FieldDef.FieldType = (SPACommon.CriteriaFieldType) Enum.Parse(typeof(SPACommon.CriteriaFieldType), box4.SelectedValue.ToString());
+                                            }
+                                        }
+                                        break;
+                                    }
+                                    default:
+                                        break;
+                                }
+                            }
+                            if (list2 != null)
+                            {
+                                BetweenControl control2 = control as BetweenControl;
+                                if (control2 != null)
+                                {
+                                    control2.UpdateInputs();
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            // All error messages are shown together. Inputs that parsed have already been updated.
+            // Setting DialogResult closes the window in both branches.
+            if (flag)
+            {
+                MessageBox.Show(str);
+                base.DialogResult = false;
+            }
+            else
+            {
+                base.DialogResult = true;
+            }
+        }
+    }
+}
