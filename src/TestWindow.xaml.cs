@@ -1,9 +1,6 @@
 namespace SPA {
   using System.Windows;
   using System.Windows.Controls;
-  using SPAInternal;
-  using SPAInternal.Tools;
-  using SPAInternal.Controls;
 
   /// <summary>
   /// Interaction logic for TestWindow.xaml

@@ -2,7 +2,6 @@ namespace SPA.App_Code {
   using System.Collections.Generic;
   using System;
   using System.Linq;
-  using SPA;
   using SPA.Pages;
 
   /// <summary>

@@ -7,7 +7,6 @@ namespace SPA.Pages {
   using System.Windows.Shapes;
   using SPAInternal;
   using SPAInternal.Tools;
-  using SPA.App_Code;
   using SPAInternal.Controls;
   using SPA.Controls;
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using SPACommon.Objects;
+using SPAInternal;
 using SPAInternal.Objects;
 
 namespace SPA.Pages

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using SPAInternal.Objects;
 using SPAInternal;
-using SPA.App_Code;
 
 namespace SPA.Pages
 {

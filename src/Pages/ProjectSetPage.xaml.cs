@@ -15,7 +15,6 @@ using SPACommon;
 using SPACommon.Objects;
 using SPA.Windows;
 using Xceed.Wpf.DataGrid;
-using SPA.App_Code;
 using Tasks;
 using PluginManager;
 

@@ -5,7 +5,6 @@ namespace SPA.Pages {
   using System.Windows.Input;
   using System.Windows.Media.Animation;
   using SPAInternal.Objects;
-  using SPA.App_Code;
   using SPAInternal;
 
   /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
-using Tools;
 using FieldCommon;
 using SPAInternal.Objects;
 

@@ -37,7 +37,7 @@ namespace SPA.ViewModel
 
         public static readonly DependencyProperty SelectedComparisonOperatorProperty =
             DependencyProperty.Register("SelectedComparisonOperator", typeof(SPACommon.ComparisonOperator),
-            typeof(FilterBuilderViewModel), new UIPropertyMetadata(null));
+            typeof(FilterBuilderViewModel), new UIPropertyMetadata(SPACommon.ComparisonOperator.Equals));
         public SPACommon.ComparisonOperator SelectedComparisonOperator
         {
             get { return (SPACommon.ComparisonOperator)GetValue(SelectedComparisonOperatorProperty); }

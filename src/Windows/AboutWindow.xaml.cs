@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using SPA.ViewModel;
 using System.Diagnostics;
 using SPAInternal;
 using System.Windows.Threading;

@@ -2,9 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
-using Belrovel.Updates;
-using Belrovel;
-using SPAInternal;
 using System.IO;
 using Microsoft.Win32;
 

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using SPA.ViewModel;
 using SPACommon.Objects;
+using SPAInternal;
 using SPAInternal.Objects;
 
 namespace SPA.Windows

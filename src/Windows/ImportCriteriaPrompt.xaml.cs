@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Belrovel;
-using SPAInternal;
 
 namespace SPA.Windows
 {

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using SPACommon;
+using SPAInternal;
 using SPAInternal.Objects;
 
 namespace SPA.Windows

@@ -1,0 +1,12 @@
+using System;
+
+namespace BelrovelTrainingLibrary
+{
+    public static class TrainableControl
+    {
+        public static void ClearElementsWithTags()
+        {
+            throw new NotImplementedException("#8");
+        }
+    }
+}
