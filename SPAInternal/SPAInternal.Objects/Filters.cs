@@ -26,6 +26,14 @@ namespace SPAInternal.Objects
 
         public List<FilterItemDetails> Items { get; set; }
 
+        /// <summary>
+        /// Whether the task passes the filter: the rows folded left to right.
+        /// </summary>
+        public bool Matches(IBelrovelTask task)
+        {
+            throw new NotImplementedException("#3");
+        }
+
         public override string ToString()
         {
             return Name;

@@ -31,6 +31,22 @@ namespace SPAInternal.Objects
     }
 
     /// <summary>
+    /// The user's project sets and report sets, kept in itemset.xml.
+    /// </summary>
+    public class SetItemManager
+    {
+        public List<SetBase> LoadSets()
+        {
+            throw new NotImplementedException("#3");
+        }
+
+        public void SaveSets(List<SetBase> sets)
+        {
+            throw new NotImplementedException("#3");
+        }
+    }
+
+    /// <summary>
     /// Saved settings of the task providers that need them (providersettings.xml).
     /// </summary>
     public class TaskProviderSettingsManager
