@@ -32,11 +32,14 @@ namespace SPAInternal
         }
 
         /// <summary>
-        /// True when the Microsoft Project the provider drives is 2007 (12) or later.
+        /// True when the Microsoft Project the provider drives is 2007 (12) or later: the major
+        /// number of the application's Version is 12 or more.
         /// </summary>
         public static bool IsRequiredProjectVersion()
         {
-            throw new NotImplementedException("#4");
+            int major;
+            string version = new Microsoft.Office.Interop.MSProject.Application().Version;
+            return int.TryParse(version.Split('.')[0], out major) && major >= 12;
         }
     }
 }
