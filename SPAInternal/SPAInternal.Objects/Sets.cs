@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Xml.Serialization;
 using SPACommon;
 
@@ -151,8 +152,11 @@ namespace SPAInternal.Objects
     /// <summary>
     /// A node of the main window's sets tree.
     /// </summary>
-    public class TreeSetItem
+    public class TreeSetItem : INotifyPropertyChanged
     {
+        private bool isChecked;
+        private bool isSelected;
+
         public TreeSetItem()
         {
             Children = new ObservableCollection<TreeSetItem>();
@@ -161,6 +165,41 @@ namespace SPAInternal.Objects
         public SetBase SetItem { get; set; }
 
         public ObservableCollection<TreeSetItem> Children { get; set; }
+
+        /// <summary>
+        /// The text shown: a root's title, a set's name or a report's name.
+        /// </summary>
+        public string Header { get; set; }
+
+        /// <summary>
+        /// The report a node under a report set stands for; its SetItem is null.
+        /// </summary>
+        public ReportItem ReportItem { get; set; }
+
+        /// <summary>
+        /// Whether Score uses the node's set.
+        /// </summary>
+        public bool IsChecked
+        {
+            get { return isChecked; }
+            set { isChecked = value; OnPropertyChanged("IsChecked"); }
+        }
+
+        public bool IsSelected
+        {
+            get { return isSelected; }
+            set { isSelected = value; OnPropertyChanged("IsSelected"); }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged(string name)
+        {
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs(name));
+            }
+        }
     }
 
     /// <summary>
