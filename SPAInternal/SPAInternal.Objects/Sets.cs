@@ -52,6 +52,7 @@ namespace SPAInternal.Objects
         public ProjectSetItem()
         {
             ProjectFiles = new List<ProjectFileSet>();
+            TaskProviderId = "";
         }
 
         public List<ProjectFileSet> ProjectFiles { get; set; }
