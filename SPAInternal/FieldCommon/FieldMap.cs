@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SPAInternal;
 
 namespace FieldCommon
 {
@@ -24,14 +25,19 @@ namespace FieldCommon
     /// </summary>
     public class FieldMapItemManager
     {
+        private const string FileName = "fieldmaps.xml";
+
+        /// <summary>
+        /// The saved maps; none when nothing is saved.
+        /// </summary>
         public IEnumerable<FieldMap> LoadFieldMapItems()
         {
-            throw new NotImplementedException("#3");
+            return XmlStore.Load<List<FieldMap>>(XmlStore.PathOf(FileName));
         }
 
         public void SaveItems(List<FieldMap> items)
         {
-            throw new NotImplementedException("#3");
+            XmlStore.Save(XmlStore.PathOf(FileName), items);
         }
     }
 }

@@ -24,11 +24,29 @@ namespace SPACommon
 
         /// <summary>
         /// Compares a task's field with a value given as text, parsed to the field's type; text
-        /// compares without case.
+        /// compares without case. When the task has no value for the field or the text does not
+        /// parse, the two are unequal: only NotEquals is true.
         /// </summary>
         public static bool Compare(IBelrovelTask task, string fieldName, ComparisonOperator op, string value)
         {
-            throw new NotImplementedException("#3");
+            Type type = BelrovelTaskBase.GetFieldType(fieldName);
+            object actual = task.GetFieldValue(fieldName);
+            object expected = value == null ? null : BelrovelTaskBase.ParseValue(type, value);
+            if (actual == null || expected == null)
+            {
+                return op == ComparisonOperator.NotEquals;
+            }
+            int order = type == typeof(string) ? String.Compare((string)actual, (string)expected, StringComparison.InvariantCultureIgnoreCase)
+                : ((IComparable)actual).CompareTo(expected);
+            switch (op)
+            {
+                case ComparisonOperator.Equals: return order == 0;
+                case ComparisonOperator.NotEquals: return order != 0;
+                case ComparisonOperator.LessThan: return order < 0;
+                case ComparisonOperator.GreaterThan: return order > 0;
+                case ComparisonOperator.LessThanOrEqual: return order <= 0;
+                default: return order >= 0;
+            }
         }
 
         /// <summary>
@@ -36,12 +54,25 @@ namespace SPACommon
         /// </summary>
         public static ComparisonOperator ToComparisonOperator(string op)
         {
-            throw new NotImplementedException("#3");
+            int index = Array.IndexOf(new[] { "=", "<>", "<", ">", "<=", ">=" }, (op ?? "").Trim());
+            if (index < 0)
+            {
+                throw new ArgumentException("Unknown operator: " + op, "op");
+            }
+            return (ComparisonOperator)index;
         }
 
         public static ComparisonOperator ToComparisonOperator(CriteriaOperatorType op)
         {
-            throw new NotImplementedException("#3");
+            switch (op)
+            {
+                case CriteriaOperatorType.Equals: return ComparisonOperator.Equals;
+                case CriteriaOperatorType.NotEquals: return ComparisonOperator.NotEquals;
+                case CriteriaOperatorType.GreaterThan: return ComparisonOperator.GreaterThan;
+                case CriteriaOperatorType.GreaterThanOrEqualTo: return ComparisonOperator.GreaterThanOrEqual;
+                case CriteriaOperatorType.LessThan: return ComparisonOperator.LessThan;
+                default: return ComparisonOperator.LessThanOrEqual;
+            }
         }
     }
 }

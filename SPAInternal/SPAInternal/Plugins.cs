@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using PluginManager;
+using SPACommon;
 
 namespace SPAInternal
 {
@@ -16,7 +18,19 @@ namespace SPAInternal
         /// </summary>
         public List<T> GetPluginList<T>(Type pluginType)
         {
-            throw new NotImplementedException("#3");
+            List<T> plugins = new List<T>();
+            foreach (Type type in new PluginLoader().GetPluginTypes(pluginType))
+            {
+                try
+                {
+                    plugins.Add((T)CreateInstance(type));
+                }
+                catch (Exception ex)
+                {
+                    PluginLoader.Log.WriteLogLine(LogType.Error, "Cannot create " + type.FullName + ": " + ex.ToFormattedExceptionString());
+                }
+            }
+            return plugins;
         }
 
         public object CreateInstance(Type type)

@@ -166,7 +166,7 @@ namespace SPA.Windows
                     "itemset.xml",
                     "pluginloader.log",
                     "14pt.log",
-                    "criterialibrary.xml",
+                    "CriteriaLibrary.xml",
                     "renderers.log",
                     "schedulecompare.log",
                 };
