@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 
 namespace SPA.Controls
 {
@@ -13,6 +14,22 @@ namespace SPA.Controls
         public static readonly RoutedEvent TutorialStartEvent = EventManager.RegisterRoutedEvent("TutorialStart", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(TutorialUserControl));
 
         public static readonly DependencyProperty TutorialLinkProperty = DependencyProperty.Register("TutorialLink", typeof(string), typeof(TutorialUserControl), new UIPropertyMetadata(""));
+
+        /// <summary>
+        /// Shows a small bordered caption; content set in XAML replaces it.
+        /// </summary>
+        public TutorialUserControl()
+        {
+            Cursor = Cursors.Hand;
+            Content = new Border
+            {
+                Background = Brushes.Transparent,
+                BorderBrush = Brushes.Gray,
+                BorderThickness = new Thickness(1),
+                Padding = new Thickness(8, 4, 8, 4),
+                Child = new TextBlock { Text = "Getting started tutorial" }
+            };
+        }
 
         public event RoutedEventHandler TutorialStart
         {

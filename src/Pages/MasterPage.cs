@@ -5,12 +5,14 @@ using System.Windows.Navigation;
 using SPAInternal;
 using SPAInternal.Objects;
 using System.ComponentModel;
+using System.Windows.Markup;
 
 namespace SPA.Pages
 {
 	/// <summary>
 	/// Base class for all pages...
 	/// </summary>
+    [ContentProperty("MainContentArea")]
     public abstract class MasterPage : Page, INotifyPropertyChanged, IProvideCustomContentState, ISPADocument, IDisposable
 	{
 

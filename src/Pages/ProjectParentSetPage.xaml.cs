@@ -92,8 +92,7 @@ namespace SPA.Pages
         #region Page Control Event Handlers
         private void DataGrid_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // This reports the selection in place when the button goes down; with no selection,
-            // nothing is raised.
+            // This reports the selection the click made; with no selection, nothing is raised.
             ProjectSetItem setItem = this.DataGrid.SelectedItem as ProjectSetItem;
             if (setItem != null)
             {

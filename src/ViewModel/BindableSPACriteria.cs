@@ -17,6 +17,14 @@ namespace SPA.ViewModel
             // properties for bindings to refresh.
             set { criteria = value; DoPropertyChanged("Criteria"); }
         }
+        /// <summary>
+        /// The plug-in's name, as a property a binding can read.
+        /// </summary>
+        public string CriteriaName
+        {
+            get { return criteria.CriteriaName(); }
+        }
+
         public bool IsSelected
         {
             get { return isSelected; }

@@ -150,6 +150,20 @@ namespace SPA.ViewModel
             LoadViewModel();
         }
 
+        /// <summary>
+        /// Edits a copy of the given filter, which need not be saved yet; the caller takes the
+        /// copy from FilterItem after Save.
+        /// </summary>
+        public FilterBuilderViewModel(FilterItem filterItem)
+        {
+            FilterItem = new FilterItem { ID = filterItem.ID, Name = filterItem.Name, Editable = filterItem.Editable };
+            foreach (FilterItemDetails details in filterItem.Items)
+            {
+                FilterItem.Items.Add(new FilterItemDetails { AndOr = details.AndOr, FieldName = details.FieldName, Operator = details.Operator, Value = details.Value });
+            }
+            LoadViewModel();
+        }
+
         #endregion Constructors
 
         #region Methods

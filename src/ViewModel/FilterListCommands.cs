@@ -67,7 +67,9 @@ namespace SPA.ViewModel
             FilterItem selected = vm.SelectedFilterItem;
             if (selected != null)
             {
-                FilterBuilder builder = new FilterBuilder(selected.ID);
+                // The listed filter is edited, so one added or changed in this session and not
+                // saved yet opens as shown.
+                FilterBuilder builder = new FilterBuilder(selected);
                 if (builder.ShowDialog() == true)
                 {
                     vm.FilterItems[vm.FilterItems.IndexOf(selected)] = builder.GetFilterItem();

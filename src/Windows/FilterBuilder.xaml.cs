@@ -34,6 +34,16 @@ namespace SPA.Windows
             vm = new FilterBuilderViewModel(filterItemID);
         }
 
+        /// <summary>
+        /// Edits a copy of a filter that may not be saved yet.
+        /// </summary>
+        public FilterBuilder(SPAInternal.Objects.FilterItem filterItem)
+        {
+            Owner = App.AppWindow;
+            InitializeComponent();
+            vm = new FilterBuilderViewModel(filterItem);
+        }
+
         public SPAInternal.Objects.FilterItem GetFilterItem()
         {
             return vm.FilterItem;

@@ -2079,7 +2079,7 @@ namespace SPA.Windows
 		private void PrerequisiteEqualEdit_Loaded(object sender, RoutedEventArgs e)
 		{
 			ComboBox equalCombo = e.Source as ComboBox;
-			// Any text other than "not equal", including empty, shows "equal".
+			// Any text other than "not equal", including empty, shows "equals".
 			if (equalCombo.Text != "" && equalCombo.Text == "not equal")
 			{
 				equalCombo.SelectedIndex = 1;
@@ -2367,6 +2367,8 @@ namespace SPA.Windows
 					Criteria newCriterion = CreateCriteriaFromPlugin(criteria);
 					this.criteriaCategoriesControl.AddNewCriteria(newCriterion);
 				}
+				// Unsaved until a save, so closing asks about them.
+				this.criteriaChanged = true;
 				// The full reload refreshes the plugin list, the filters and the missing-criteria
 				// link after the additions.
 				this.InitializeCriteria();
