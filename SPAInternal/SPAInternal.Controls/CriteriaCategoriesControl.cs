@@ -118,7 +118,8 @@ namespace SPAInternal.Controls
 
         /// <summary>
         /// Removes the criterion from the library; the next SaveCriteriaChanges also removes it
-        /// from every report of the saved sets. Removing the selected node moves the selection.
+        /// from every report of the saved sets. A selected criterion passes the selection to its
+        /// category.
         /// </summary>
         public void DeleteCriteria(Criteria criteria)
         {
@@ -127,7 +128,12 @@ namespace SPAInternal.Controls
             TreeViewItem node = FindNode(criteria);
             if (node != null)
             {
-                ((TreeViewItem)node.Parent).Items.Remove(node);
+                TreeViewItem category = (TreeViewItem)node.Parent;
+                if (node.IsSelected)
+                {
+                    category.IsSelected = true;
+                }
+                category.Items.Remove(node);
             }
         }
 
