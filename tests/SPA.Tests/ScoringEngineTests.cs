@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using SPACommon;
@@ -11,8 +12,19 @@ using Xunit;
 
 namespace SPA.Tests
 {
-    public class ScoringEngineTests
+    [Collection("AppDataPath")]
+    public class ScoringEngineTests : IDisposable
     {
+        public ScoringEngineTests()
+        {
+            Globals.AppDataPath = Directory.CreateTempSubdirectory("spa-scoring-").FullName;
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Globals.AppDataPath, true);
+        }
+
         private static BelrovelTask Task(int uid, params string[] filters)
         {
             return new BelrovelTask { Name = "T" + uid, UniqueID = uid, Filters = filters.ToList() };
@@ -173,6 +185,48 @@ namespace SPA.Tests
             Assert.Equal(50.0 * numerator, score.Value);
             Assert.Equal(2, score.MatchedIds.Count);
             Assert.Equal(justified, score.JustifiedIds.Count);
+        }
+
+        private static Criteria FromPlugin(string pluginId, ISPACriteria plugin)
+        {
+            ScoringStructure defaults = plugin.GetDefaultScoring();
+            return new Criteria
+            {
+                FilterId = Guid.NewGuid().ToString(),
+                Name = plugin.CriteriaName(),
+                CriteriaId = pluginId,
+                Grading = defaults.GradeType,
+                MiddleValue = defaults.Middle,
+                ScoreColorCount = defaults.ColorCount,
+                ScoreType = plugin.CriteriaScoreType()
+            };
+        }
+
+        [Fact]
+        public void SavedCustomFiltersAndPluginsScoreThroughTheEngine()
+        {
+            FilterItem longTasks = new FilterItem { ID = Guid.NewGuid(), Name = "Long", Editable = true };
+            longTasks.Items.Add(new FilterItemDetails { FieldName = "Duration", Operator = ComparisonOperator.GreaterThan, Value = "12" });
+            new FilterItemManager().SaveFilterItems(new List<FilterItem> { longTasks });
+            Criteria customCount = new Criteria { FilterId = "c1", Name = "Long", ScoringSource = ScoringSource.UserCriteria, CustomFilterID = longTasks.ID.ToString(), Grading = GradingType.NoGrade };
+            Criteria customPercent = new Criteria(customCount) { FilterId = "c2", ScoreType = ScoreType.Percent, AllCustomFilterID = "767fb41b-2aeb-4d03-a847-312ce46639a6" };
+            Criteria logic = FromPlugin(new LogicCriteria().id(), new LogicCriteria());
+            Criteria leads = FromPlugin(new LeadsCriteria().id(), new LeadsCriteria());
+            Criteria duration = FromPlugin(new HighDurationCriteria().id(), new HighDurationCriteria());
+            duration.CriteriaInputs = new List<CriteriaInput> { new CriteriaInput { InputValue = 60.0 } };
+            Criteria unknown = FromPlugin("no-such-plug-in", new LogicCriteria());
+            ScoringInputItems inputs = Inputs(Project(Network().ToArray()), customCount, customPercent, logic, leads, duration, unknown);
+            inputs.SPAFilters = null;
+
+            Dictionary<string, Score> scores = Run(inputs);
+
+            Assert.Equal(new object[] { 4.0, 4 }, new object[] { scores["c1"].Value, scores["c1"].Numerator });
+            Assert.Equal(new object[] { 4, 6 }, new object[] { scores["c2"].Numerator, scores["c2"].Denominator });
+            Assert.Equal(new object[] { 1, 3, ScorecardColors.Red, "5" }, new object[] { scores[logic.FilterId].Numerator, scores[logic.FilterId].Denominator, scores[logic.FilterId].Color, scores[logic.FilterId].MatchedIds.Single() });
+            Assert.Equal(new object[] { 1.0, "Non Compliant" }, new object[] { scores[leads.FilterId].Value, scores[leads.FilterId].DisplayText });
+            Assert.Equal(new object[] { 0.0, ScorecardColors.Green }, new object[] { scores[duration.FilterId].Value, scores[duration.FilterId].Color });
+            Assert.True(scores[unknown.FilterId].HadError);
+            Assert.Equal("Criteria plug-in not found: no-such-plug-in", scores[unknown.FilterId].StatusText);
         }
 
         [Fact]
