@@ -57,9 +57,12 @@ namespace Tasks
 
         public List<ErrorTask> ErrorTasks { get; private set; }
 
+        /// <summary>
+        /// The project's task filters; empty with LastError when the project cannot be read.
+        /// </summary>
         public List<string> GetFilterList(ProjectItemData project)
         {
-            return Open(project) ? application.ActiveProject.TaskFilterList : null;
+            return Open(project) ? application.ActiveProject.TaskFilterList : new List<string>();
         }
 
         /// <summary>
