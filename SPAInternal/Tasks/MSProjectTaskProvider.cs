@@ -104,8 +104,14 @@ namespace Tasks
             return Path.GetFileName(project.ProjectData);
         }
 
+        /// <summary>
+        /// The project last given to SetActiveProject of any instance; null until one is.
+        /// </summary>
+        public static ProjectItemData ActiveProject { get; private set; }
+
         public void SetActiveProject(ProjectItemData project)
         {
+            ActiveProject = project;
             Open(project);
         }
 

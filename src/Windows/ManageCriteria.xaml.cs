@@ -2375,7 +2375,7 @@ namespace SPA.Windows
 			}
 		}
 
-		private Criteria CreateCriteriaFromPlugin(ISPACriteria spaCriteria)
+		internal static Criteria CreateCriteriaFromPlugin(ISPACriteria spaCriteria)
 		{
             ScoringStructure defaults = spaCriteria.GetDefaultScoring();
 			// Each criterion gets a new FilterId, and the plugin defaults map Left, Middle and
