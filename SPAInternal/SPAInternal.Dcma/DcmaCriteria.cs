@@ -230,9 +230,13 @@ namespace SPAInternal.Dcma
         }
     }
 
-    public class HighFloatCriteria : DcmaCriteria
+    /// <summary>
+    /// A check of incomplete tasks whose measure is above a limit in working days, given as the
+    /// check's one input (44 by default).
+    /// </summary>
+    public abstract class LimitCriteria : DcmaCriteria
     {
-        public HighFloatCriteria() : base("C81BF851-5BEF-488D-BF4F-7853D482023B", "DCMA 06 High Float", "Incomplete tasks with total slack above the limit (44 working days).", ScoreType.Percent, GradingType.LowerIsBetter, 5)
+        protected LimitCriteria(string criteriaId, string name, string description) : base(criteriaId, name, description, ScoreType.Percent, GradingType.LowerIsBetter, 5)
         {
         }
 
@@ -246,10 +250,24 @@ namespace SPAInternal.Dcma
             return LimitInput(44);
         }
 
+        protected abstract double Measure(IBelrovelTask task);
+
         protected override void Check(List<IBelrovelTask> tasks, List<CriteriaInput> inputs, CriteriaResult result)
         {
             double limit = ReadNumber(inputs, 0, 44);
-            Count(result, Incomplete(tasks), t => t.TotalSlack > limit, t => t);
+            Count(result, Incomplete(tasks), t => Measure(t) > limit, t => t);
+        }
+    }
+
+    public class HighFloatCriteria : LimitCriteria
+    {
+        public HighFloatCriteria() : base("C81BF851-5BEF-488D-BF4F-7853D482023B", "DCMA 06 High Float", "Incomplete tasks with total slack above the limit (44 working days).")
+        {
+        }
+
+        protected override double Measure(IBelrovelTask task)
+        {
+            return task.TotalSlack;
         }
     }
 
@@ -265,26 +283,15 @@ namespace SPAInternal.Dcma
         }
     }
 
-    public class HighDurationCriteria : DcmaCriteria
+    public class HighDurationCriteria : LimitCriteria
     {
-        public HighDurationCriteria() : base("0015B534-F860-4754-B61E-52FE8CFDD179", "DCMA 08 High Duration", "Incomplete tasks longer than the limit (44 working days).", ScoreType.Percent, GradingType.LowerIsBetter, 5)
+        public HighDurationCriteria() : base("0015B534-F860-4754-B61E-52FE8CFDD179", "DCMA 08 High Duration", "Incomplete tasks longer than the limit (44 working days).")
         {
         }
 
-        public override bool HasInputs()
+        protected override double Measure(IBelrovelTask task)
         {
-            return true;
-        }
-
-        public override List<CriteriaInput> GetInputs()
-        {
-            return LimitInput(44);
-        }
-
-        protected override void Check(List<IBelrovelTask> tasks, List<CriteriaInput> inputs, CriteriaResult result)
-        {
-            double limit = ReadNumber(inputs, 0, 44);
-            Count(result, Incomplete(tasks), t => t.Duration > limit, t => t);
+            return task.Duration;
         }
     }
 
