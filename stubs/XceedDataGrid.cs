@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
 using System.Windows.Markup;
 using ViewBase = Xceed.Wpf.DataGrid.Views.ViewBase;
 
@@ -50,6 +51,26 @@ namespace Xceed.Wpf.DataGrid
         public void EndEdit()
         {
             CommitEdit(DataGridEditingUnit.Row, true);
+        }
+
+        /// <summary>
+        /// Rows added straight to Items form a view WPF cannot edit (EditItem throws); there the
+        /// current cell alone is put in edit mode, as Xceed's grid edits such rows.
+        /// </summary>
+        protected override void OnExecutedBeginEdit(ExecutedRoutedEventArgs e)
+        {
+            if ((ItemsSource != null) || (CurrentColumn == null))
+            {
+                base.OnExecutedBeginEdit(e);
+                return;
+            }
+            FrameworkElement content = CurrentColumn.GetCellContent(CurrentItem);
+            DataGridCell cell = (content == null) ? null : content.Parent as DataGridCell;
+            if ((cell != null) && !cell.IsReadOnly)
+            {
+                cell.IsEditing = true;
+            }
+            e.Handled = true;
         }
 
         protected override DependencyObject GetContainerForItemOverride()
