@@ -628,7 +628,8 @@ namespace SPA.Pages
 				    // the report.
 				    TargetOutputItem outputItem = reportItem.TargetOutputs.Where(p => p.RendererId == outputRenderer.Id).FirstOrDefault();
 
-				    outputItem.RendererSettings = settings.ToSerializableDictionary();
+				    if (outputItem != null)
+					    outputItem.RendererSettings = settings.ToSerializableDictionary();
 
 				    RoutedEventArgs args = new RoutedEventArgs(ReportItemChangedEvent);
 				    this.RaiseEvent(args);
