@@ -628,8 +628,7 @@ namespace SPA.Pages
 				    // the report.
 				    TargetOutputItem outputItem = reportItem.TargetOutputs.Where(p => p.RendererId == outputRenderer.Id).FirstOrDefault();
 
-				    if (outputItem != null)
-					    outputItem.RendererSettings = settings.ToSerializableDictionary();
+				    outputItem.RendererSettings = settings.ToSerializableDictionary();
 
 				    RoutedEventArgs args = new RoutedEventArgs(ReportItemChangedEvent);
 				    this.RaiseEvent(args);
