@@ -45,14 +45,19 @@ namespace SPAInternal
     }
 
     /// <summary>
-    /// What the program's main window offers the library: the sets the user has chosen and all
-    /// project sets.
+    /// What the program's main window offers the library: the sets the user has chosen, all
+    /// project sets and its error window.
     /// </summary>
     public interface IMasterWindow
     {
         System.Collections.Generic.IEnumerable<SPAInternal.Objects.SetBase> SelectedItems { get; }
 
         System.Collections.Generic.List<SPAInternal.Objects.ProjectSetItem> GetAllProjectSets();
+
+        /// <summary>
+        /// Shows the text in the error window; true when the user pressed Exit.
+        /// </summary>
+        bool ShowErrorWindow(string errorText);
     }
 
     public static class Globals
@@ -117,11 +122,16 @@ namespace SPAInternal
         }
 
         /// <summary>
-        /// Logs the exception and shows it. Returns false: the program keeps running.
+        /// Logs the exception and shows it in the main window's error window. Returns true when
+        /// the user chose Exit there; false when there is no main window yet.
         /// </summary>
         public static bool DisplayAndLogException(Exception ex)
         {
             LogException(ex);
+            if (MainWindow != null)
+            {
+                return MainWindow.ShowErrorWindow(ex.ToFormattedExceptionString());
+            }
             MessageBox.Show(ex.Message, ApplicationTitle, MessageBoxButton.OK, MessageBoxImage.Error);
             return false;
         }
