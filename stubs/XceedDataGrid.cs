@@ -73,6 +73,16 @@ namespace Xceed.Wpf.DataGrid
             e.Handled = true;
         }
 
+        /// <summary>
+        /// The grid deletes no rows; the Delete key bound to DeleteCommand goes on to the page's
+        /// KeyDown handler instead of being marked handled.
+        /// </summary>
+        protected override void OnCanExecuteDelete(CanExecuteRoutedEventArgs e)
+        {
+            base.OnCanExecuteDelete(e);
+            e.ContinueRouting = true;
+        }
+
         protected override DependencyObject GetContainerForItemOverride()
         {
             return new DataRow();
