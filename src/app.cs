@@ -160,6 +160,11 @@ namespace SPA
         /// </summary>
         public class SPAAutomation : ISPAAutomation
         {
+            /// <summary>
+            /// Serializes GetInstance so calls from several threads start only one UI thread.
+            /// </summary>
+            private static object _instanceLock = new object();
+
             public bool DoScore(string fileName)
             {
                 ThreadStart action = null;
@@ -239,6 +244,7 @@ namespace SPA
 
             private void GetInstance()
             {
+                lock (_instanceLock)
                 if (App.AppWindow == null)
                 {
                     // WPF needs an STA thread with its own dispatcher, so the app runs its message
@@ -259,7 +265,7 @@ namespace SPA
                     thread.Join(TimeSpan.FromSeconds(1.0));
                     App.start.WaitOne(TimeSpan.FromSeconds(30.0));
                 }
-                if (!App.AppWindow.IsVisible)
+                if (App.AppWindow != null && !App.AppWindow.IsVisible)
                 {
                     MasterWindow window = App.AppWindow as MasterWindow;
                     // The window belongs to the UI thread, so Show and Activate must be queued

@@ -18,8 +18,8 @@ namespace SPA.App_Code {
 
     public MasterPage this[string pageID] {
       get {
-        PruneList();
         lock (_syncLock) {
+          PruneList();
           MasterPage result = GetInternal(pageID);
           return result;
         }
@@ -41,7 +41,8 @@ namespace SPA.App_Code {
     private bool ContainsInternal(MasterPage page) {
       bool result = _journalHistory.Exists(
         delegate(WeakReference p) {
-          return p != null && String.Equals(((MasterPage)p.Target).PageID, page.PageID, StringComparison.Ordinal);
+          MasterPage target = p != null ? p.Target as MasterPage : null;
+          return target != null && String.Equals(target.PageID, page.PageID, StringComparison.Ordinal);
         }
       );
       return result;
@@ -51,10 +52,10 @@ namespace SPA.App_Code {
       // Returns null when no live page matches. SingleOrDefault throws if two live entries share a
       // PageID.
       MasterPage result = (from j in _journalHistory
-                           where j != null && 
-                                 j.Target is MasterPage &&
-                                 String.Equals(((MasterPage)j.Target).PageID, pageID, StringComparison.Ordinal)
-                           select (MasterPage)j.Target).SingleOrDefault();
+                           let target = j != null ? j.Target as MasterPage : null
+                           where target != null && 
+                                 String.Equals(target.PageID, pageID, StringComparison.Ordinal)
+                           select target).SingleOrDefault();
       return result;
     }
 

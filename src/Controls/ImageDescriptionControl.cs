@@ -27,8 +27,8 @@ namespace SPA.Controls
                 new UIPropertyMetadata(string.Empty, new PropertyChangedCallback(ImageDescriptionControl.ChangeDescriptionText)));
 
         /// <summary>
-        /// Change callbacks only fire when a value differs from the current one, so while Enabled
-        /// keeps its default of false no image is collapsed and both stay stacked in the grid.
+        /// Change callbacks only fire when a value differs from the current one, so the constructor
+        /// applies the default of false itself.
         /// </summary>
         public static readonly DependencyProperty EnabledProperty =
                 DependencyProperty.Register("Enabled",
@@ -39,6 +39,7 @@ namespace SPA.Controls
         public ImageDescriptionControl()
         {
             this.InitializeComponent();
+            this.EnabledStateChange(this.Enabled);
         }
 
         public string ImageDisabledFileName
