@@ -83,6 +83,8 @@ namespace SPA.Pages
             rowItems.ForEach(t => ColumnHeaders.Add(t));
             columnItems.ForEach(t => RowHeaders.Add(t));
 
+            // Detached first, so a repeated Initialize does not handle each change twice.
+            PreviewGrid.MatrixReportChanged -= PreviewGrid_MatrixReportChanged;
             PreviewGrid.MatrixReportChanged += PreviewGrid_MatrixReportChanged;
         }
 

@@ -181,11 +181,11 @@ namespace SPA.Pages
             {
                 if (!this.SetItem.Singleton)
                 {
-                    title = String.Format("Project Set", this.SetItem.Name);
+                    title = String.Format("Project Set: {0}", this.SetItem.Name);
                 }
                 else
                 {
-                    title = String.Format("Project Item", this.SetItem.Name);
+                    title = String.Format("Project Item: {0}", this.SetItem.Name);
                 }
             }
 

@@ -104,7 +104,7 @@ namespace SPA.Pages
 			// TargetOutputs and rebuild them with new TargetNameIds for each selection added back.
 			reportOutputsInitialized = false;
 
-				
+			rendererSettings.Clear();
 			foreach (TargetOutputItem item in reportItem.TargetOutputs)
 			{
 				listBoxConfiguredOutputs.SelectedItems.Add(dictionary[item.RendererId]);
@@ -148,6 +148,7 @@ namespace SPA.Pages
 			MasterWindow masterWin = App.AppWindow as MasterWindow;
 			if (masterWin != null)
 			{
+				masterWin.CriteriaChanged -= masterWindow_CriteriaChanged;
 				masterWin.CriteriaChanged += masterWindow_CriteriaChanged;
 			}
 
@@ -422,6 +423,7 @@ namespace SPA.Pages
 						matrixPreviewControl.Initialize(reportItem);
 						gridNoSettings.Visibility = Visibility.Collapsed;
 						// Edits made in the matrix editor are passed on as ReportItemChanged.
+						matrixPreviewControl.ReportItemsChanged -= matrixPreviewControl_ReportItemsChanged;
 						matrixPreviewControl.ReportItemsChanged += matrixPreviewControl_ReportItemsChanged;
 						break;
 					default:
@@ -520,6 +522,19 @@ namespace SPA.Pages
 			BelrovelTrainingLibrary.TrainableControl.ClearElementsWithTags();
 
 			base.NavigateAway();
+		}
+
+		/// <summary>
+		/// Detaches from the main window's CriteriaChanged so the window no longer keeps this page.
+		/// </summary>
+		public override void Dispose()
+		{
+			MasterWindow masterWin = App.AppWindow as MasterWindow;
+			if (masterWin != null)
+			{
+				masterWin.CriteriaChanged -= masterWindow_CriteriaChanged;
+			}
+			base.Dispose();
 		}
 
 		private void matrixPreviewControl_ReportItemsChanged(object sender, RoutedEventArgs e)
@@ -628,7 +643,9 @@ namespace SPA.Pages
 				    // the report.
 				    TargetOutputItem outputItem = reportItem.TargetOutputs.Where(p => p.RendererId == outputRenderer.Id).FirstOrDefault();
 
-				    outputItem.RendererSettings = settings.ToSerializableDictionary();
+				    // An output not chosen has no target yet; its settings wait in rendererSettings.
+				    if (outputItem != null)
+					    outputItem.RendererSettings = settings.ToSerializableDictionary();
 
 				    RoutedEventArgs args = new RoutedEventArgs(ReportItemChangedEvent);
 				    this.RaiseEvent(args);

@@ -78,6 +78,7 @@ namespace SPA.Pages
         private List<ReportSetItem> reportItems;
         private bool taskExtraction;
         private List<Criteria> criteriaList;
+        private List<FilterItem> spaFilters;
         private List<string> errorList = new List<string>();
         private List<string> warningList = new List<string>();
         private string lastError = "";
@@ -127,6 +128,10 @@ namespace SPA.Pages
         {
             this.reportItems = reportItems;
             InitializeScoring();
+            // Nothing is scored here, so no earlier run's criteria or scores are carried over.
+            scoringEngine = null;
+            criteriaDictionary.Clear();
+            scoreDictionary.Clear();
 
             taskExtraction = true;
             // Starts the throttle clock a minute before today's midnight. That time is always more
@@ -334,6 +339,7 @@ namespace SPA.Pages
 
             this.criteriaList = criteriaList;
             this.reportItems = reportItems;
+            this.spaFilters = spaFilters;
             InitializeScoring();
 
             taskExtraction = true;
@@ -376,7 +382,7 @@ namespace SPA.Pages
                 }
                 else
                 {
-                    PerformScore(reportItems, criteriaList);
+                    PerformScore(reportItems, criteriaList, spaFilters);
                 }
             }
 
@@ -427,6 +433,7 @@ namespace SPA.Pages
         {
             lastError = "";
             hadError = false;
+            cancelling = false;
             errorList.Clear();
             warningList.Clear();
 
@@ -731,7 +738,8 @@ namespace SPA.Pages
                                             {
                                                 string errorMessage = String.Format("Unable to define output item for report {0}: {1}", reportItem.ReportName, reportInterface.LastError);
                                                 outputError = true;
-                                                anyErrors = true;
+                                                // The error goes to errorList, so the next report item starts clean.
+                                                anyErrors = false;
                                                 errorList.Add(errorMessage);
                                             }
                                             else if (anyErrors) //hadError from RunReport
@@ -1060,20 +1068,20 @@ namespace SPA.Pages
             App.AppWindow.Activate();
             Globals.Log.WriteLogLine(LogType.Detail, "Task Extraction thread completed.  Cancelled: " + e.Cancelled);
 
-            // On a clean extraction, scoring starts with the report items and criteria stored by
-            // the call that started the extraction. That call's ScoringCompleted event is raised
-            // later, when the scoring worker finishes.
+            // On a clean extraction, scoring starts with the report items, criteria and filters
+            // stored by the call that started the extraction. That call's ScoringCompleted event is
+            // raised later, when the scoring worker finishes.
             if (!e.Cancelled && !hadError)
             {
                 Globals.Log.WriteLogLine(LogType.Detail, "Calling PerformScore()");
 
-                PerformScore(reportItems, criteriaList);
+                PerformScore(reportItems, criteriaList, spaFilters);
                 return;
             }
             else
             {
-                // Cancelled or failed extraction clears outputs and raises ScoringCompleted
-                // without outputs, since scoring never started.
+                // Cancelled or failed extraction clears outputs and raises ScoringCompleted as
+                // unsuccessful, without outputs, since scoring never started.
                 outputItems.Clear();
                 if (hadError)
                 {
@@ -1086,7 +1094,7 @@ namespace SPA.Pages
                     TextBlockScoringProgress.Text = "Scoring Cancelled";
                 }
                 buttonCancel.IsEnabled = false;
-                ScoringCompletedEventArgs args1 = new ScoringCompletedEventArgs(ScoringCompletedEvent, !e.Cancelled, null);
+                ScoringCompletedEventArgs args1 = new ScoringCompletedEventArgs(ScoringCompletedEvent, false, null);
                 RaiseEvent(args1);
             }
 
@@ -1117,8 +1125,8 @@ namespace SPA.Pages
                 item.Criteria = criteria;
             }
 
-            // Every item carries the complete per-project scores, whatever its criterion. This
-            // requires a scoring engine to exist.
+            // Every item carries the complete per-project scores, whatever its criterion; none
+            // before a scoring run.
             item.FullScoresByProject = ScoresByProject.ToSerializableDictionary();
 
             return item;
@@ -1354,8 +1362,8 @@ namespace SPA.Pages
         {
             get
             {
-                // Valid only after a scoring run has created the engine.
-                return scoringEngine.ScoresByProject;
+                // Empty until a scoring run has created the engine.
+                return scoringEngine != null ? scoringEngine.ScoresByProject : new Dictionary<ExtractedTaskInformation, List<Score>>();
             }
         }
 

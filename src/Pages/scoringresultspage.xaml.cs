@@ -138,10 +138,9 @@ namespace SPA.Pages
         {
             IOutputHost outputHost = null;
 
-            // Only the first child is checked. If that child is not an IOutputHost, the result is
-            // null even when a later child is one, and printing is disabled.
+            // AddScoringControl moves the control on show to the end, so the last child is checked.
             if (this.ResultsControl.Children.Count > 0)
-                outputHost = this.ResultsControl.Children[0] as IOutputHost;
+                outputHost = this.ResultsControl.Children[this.ResultsControl.Children.Count - 1] as IOutputHost;
 
             return outputHost;
         }
