@@ -80,7 +80,7 @@ namespace SPA.Windows
 			}
 			// Restores the saved choice for the active mode only.
 			if (projectSetItem.UseQuickFilter)
-				comboBoxProjectField.SelectedItem = projectSetItem.QuickFilterName;
+				comboBoxProjectField.SelectedValue = projectSetItem.QuickFilterName;
 			else if (projectSetItem.UseSPAFilter)
 				comboBoxSPAFilter.SelectedItem = projectSetItem.CustomFilterName;
 			else
@@ -89,7 +89,7 @@ namespace SPA.Windows
 			// Quick filter values are restored whatever the mode, so switching to Quick filter
 			// shows what was saved last time.
 			if (!string.IsNullOrEmpty(projectSetItem.QuickFilterName))
-				comboBoxProjectField.SelectedItem = projectSetItem.QuickFilterName;
+				comboBoxProjectField.SelectedValue = projectSetItem.QuickFilterName;
 			if (!string.IsNullOrEmpty(projectSetItem.QuickFilterValue))
 				textBoxQuickFilterValue.Text = projectSetItem.QuickFilterValue;
 			if (!string.IsNullOrEmpty(projectSetItem.OperatorType))

@@ -56,6 +56,10 @@ namespace SPA.Windows
         /// library item replaces name, description and grading.
         /// </summary>
         private bool isNew;
+        /// <summary>
+        /// The criterion New made; selecting any other criterion ends isNew.
+        /// </summary>
+        private Criteria createdCriteria;
         private Criteria selectedCriteria;
         private ITaskProvider taskProvider;
         private bool userTyped;
@@ -190,6 +194,10 @@ namespace SPA.Windows
                     if (projectSet.ProjectFiles.Count > 0)
                     {
                         LoadAndInitTaskProvider(projectSet.TaskProviderId);
+                        if (taskProvider == null)
+                        {
+                            continue;
+                        }
                         ProjectItemData projectItemData = new ProjectItemData { Name = projectSet.ProjectFiles[0].FileName, ProjectData = projectSet.ProjectFiles[0].Identifier };
 
                         WaitDialog waitDialog = new WaitDialog(this);
@@ -225,7 +233,8 @@ namespace SPA.Windows
         {
             this.taskProvider = (from p in TaskProviderPluginManager.Instance.GetTaskProviderList() where p.Id == id select p).FirstOrDefault();
 
-            if (this.taskProvider.HasCustomSettings)
+            // An id that no loaded plugin supplies leaves taskProvider null: no filters are loaded.
+            if (this.taskProvider != null && this.taskProvider.HasCustomSettings)
             {
                 TaskProviderSettingsManager settingsManager = new TaskProviderSettingsManager();
                 settingsManager.LoadProviderSettings();
@@ -344,10 +353,10 @@ namespace SPA.Windows
             // isNew lets ComboBoxCriteria_SelectionChanged overwrite name, description and grading
             // with a library item's defaults until the user types.
             this.isNew = true;
+            this.createdCriteria = newCriteria;
             if (wrapper != null)
             {
-                ScoringStructure defaults = wrapper.SPACriteria.GetDefaultScoring();
-                SetGradingValues(defaults.Left, defaults.Middle, defaults.Right, defaults.GradeType, defaults.ColorCount, wrapper.SPACriteria.CriteriaScoreType());
+                SetDefaultGrading(newCriteria, wrapper.SPACriteria);
             }
 
             this.criteriaCategoriesControl.AddNewCriteria(newCriteria);
@@ -367,12 +376,12 @@ namespace SPA.Windows
         /// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
         private void Remove_Click(object sender, RoutedEventArgs e)
         {
-            this.criteriaChanged = true;
             if (this.selectedCriteria != null &&
                     MessageBox.Show("Are you sure you want to remove " + this.selectedCriteria.Name + " from the list of available criteria and from all reports?",
                                     Globals.ApplicationTitle,
                                     MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
+                this.criteriaChanged = true;
                 Criteria toDelete = this.selectedCriteria;
                 // selectedCriteria is cleared before deleting, so the selection change raised by
                 // DeleteCriteria skips SaveFromControls and nothing is written into the removed
@@ -475,6 +484,11 @@ namespace SPA.Windows
                 // This branch takes the combo's current item, and ScoreType always comes from the
                 // plugin, not from any percentage box.
                 SPACriteriaWrapper wrapper = this.ComboBoxCriteria.SelectedItem as SPACriteriaWrapper;
+                if (wrapper == null)
+                {
+                    errorMessage = "You've selected library criteria but have not chosen one.  Please correct this by choosing one from the list.";
+                    return false;
+                }
                 this.selectedCriteria.CriteriaId = wrapper.id;
 
                 this.selectedCriteria.ScoreType = wrapper.SPACriteria.CriteriaScoreType();
@@ -614,9 +628,9 @@ namespace SPA.Windows
 
                 // load justification settings
                 this.JustificationCheckBox.IsChecked = this.selectedCriteria.AllowsJustification;
-                // An empty justification field is replaced with "Text1" on the criterion itself,
-                // so it is saved that way.
-                if (this.selectedCriteria.JustificationField.Equals(string.Empty)) { this.selectedCriteria.JustificationField = "Text1"; }
+                // An empty or missing justification field is replaced with "Text1" on the criterion
+                // itself, so it is saved that way.
+                if (string.IsNullOrEmpty(this.selectedCriteria.JustificationField)) { this.selectedCriteria.JustificationField = "Text1"; }
                 this.JustificationFieldBox.SelectedItem = this.selectedCriteria.JustificationField;
                 if (this.selectedCriteria.JustificationAffectsScoring)
                 {
@@ -1024,6 +1038,10 @@ namespace SPA.Windows
                 }
             }
             this.selectedCriteria = this.criteriaCategoriesControl.SelectedCriteria;
+            if (this.selectedCriteria != this.createdCriteria)
+            {
+                this.isNew = false;
+            }
 
 			if (this.selectedCriteria != null)
             {
@@ -1096,9 +1114,9 @@ namespace SPA.Windows
 
             if (source == ScoringSource.SPACriteria)
             {
-                // CriteriaId must be a key of criteriaDict; the indexer throws
-                // KeyNotFoundException otherwise.
-                ISPACriteria spaCriteria = this.criteriaDict[selectedCriteria.CriteriaId].SPACriteria;
+                // A CriteriaId that no loaded plugin has, or none, gives no plugin and no view.
+                SPACriteriaWrapper wrapper;
+                ISPACriteria spaCriteria = selectedCriteria.CriteriaId != null && this.criteriaDict.TryGetValue(selectedCriteria.CriteriaId, out wrapper) ? wrapper.SPACriteria : null;
                 if (spaCriteria != null)
                 {
                     string help = spaCriteria.GetHelpFile();
@@ -1184,9 +1202,10 @@ namespace SPA.Windows
             this.ButtonSettings.IsEnabled = false;
             if (this.RadioButtonCriteriaLibrary.IsChecked == true && this.selectedCriteria != null)
             {
-                // Uses the saved CriteriaId rather than the combo's current item, so that id must
-                // be present in criteriaDict.
-                ISPACriteria spaCriteria = this.criteriaDict[this.selectedCriteria.CriteriaId].SPACriteria;
+                // Uses the saved CriteriaId rather than the combo's current item; an id that no
+                // loaded plugin has, or none, leaves the button disabled.
+                SPACriteriaWrapper wrapper;
+                ISPACriteria spaCriteria = this.selectedCriteria.CriteriaId != null && this.criteriaDict.TryGetValue(this.selectedCriteria.CriteriaId, out wrapper) ? wrapper.SPACriteria : null;
                 if (spaCriteria != null)
                 {
                     this.updating = true;
@@ -2130,8 +2149,9 @@ namespace SPA.Windows
 		{
 			string errorMsg = "";
 			// criteriaChanged clears only when both the control save and the library validation
-			// pass. SaveCriteria shows its own errors.
-			if (SaveFromControls(out errorMsg) && SaveCriteria())
+			// pass. SaveCriteria shows its own errors. With nothing selected there are no controls
+			// to save, so the library alone is saved.
+			if ((this.selectedCriteria == null || SaveFromControls(out errorMsg)) && SaveCriteria())
 			{
 				this.criteriaChanged = false;
 			}
@@ -2259,12 +2279,12 @@ namespace SPA.Windows
             if (!string.IsNullOrEmpty(this.selectedCriteria.CriteriaId) && this.criteriaDict.ContainsKey(this.selectedCriteria.CriteriaId))
             {
                 SPACriteriaWrapper wrapper = this.criteriaDict[this.selectedCriteria.CriteriaId];
-                ScoringStructure defaults = wrapper.SPACriteria.GetDefaultScoring();
 
                 this.selectedCriteria.Description = wrapper.Description;
                 this.selectedCriteria.Name = wrapper.CriteriaName;
 
-                SetGradingValues(defaults.Left, defaults.Middle, defaults.Right, defaults.GradeType, defaults.ColorCount, wrapper.SPACriteria.CriteriaScoreType());
+                SetDefaultGrading(this.selectedCriteria, wrapper.SPACriteria);
+                this.criteriaChanged = true;
 
                 this.selectedCriteria.AllowsJustification = false;
                 this.selectedCriteria.JustificationAffectsScoring = false;
@@ -2372,7 +2392,29 @@ namespace SPA.Windows
 				// The full reload refreshes the plugin list, the filters and the missing-criteria
 				// link after the additions.
 				this.InitializeCriteria();
+				// The reload reads only the saved library, so the unsaved criteria are put back.
+				foreach (Criteria criteria in this.criteriaCategoriesControl.CriteriaList)
+				{
+					if (!this.criteriaByFilterId.ContainsKey(criteria.FilterId))
+					{
+						this.criteriaByFilterId.Add(criteria.FilterId, criteria);
+					}
+				}
 			}
+		}
+
+		/// <summary>
+		/// Gives the criterion the plugin's default grading and score type.
+		/// </summary>
+		private static void SetDefaultGrading(Criteria criteria, ISPACriteria spaCriteria)
+		{
+			ScoringStructure defaults = spaCriteria.GetDefaultScoring();
+			criteria.Grading = defaults.GradeType;
+			criteria.LeftValue = defaults.Left;
+			criteria.MiddleValue = defaults.Middle;
+			criteria.EndValue = defaults.Right;
+			criteria.ScoreColorCount = defaults.ColorCount;
+			criteria.ScoreType = spaCriteria.CriteriaScoreType();
 		}
 
 		internal static Criteria CreateCriteriaFromPlugin(ISPACriteria spaCriteria)

@@ -67,6 +67,11 @@ namespace SPA.Windows
                 MessageBox.Show("Please enter a name for this target before proceeding", Globals.ApplicationTitle);
                 return;
             }
+            if (SelectedOutputRenderer == null)
+            {
+                MessageBox.Show("Please select an output type for this target before proceeding", Globals.ApplicationTitle);
+                return;
+            }
             // Runs after the name check, so an empty name is always reported first. A renderer
             // without custom settings never needs an entry here.
             if (rendererSettings.ContainsKey(SelectedOutputRenderer) == false && SelectedOutputRenderer.HasCustomSettings)

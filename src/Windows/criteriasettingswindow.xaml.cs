@@ -402,11 +402,11 @@ namespace SPA.Windows
                 }
             }
             // All error messages are shown together. Inputs that parsed have already been updated.
-            // Setting DialogResult closes the window in both branches.
+            // The window stays open on errors so the input can be corrected; setting DialogResult
+            // closes it.
             if (flag)
             {
                 MessageBox.Show(str);
-                base.DialogResult = false;
             }
             else
             {
