@@ -7,7 +7,7 @@ using SPACommon;
 namespace SPAInternal.Dcma
 {
     /// <summary>
-    /// The shared part of the built-in DCMA 14-point checks (DESIGN D10): the plug-in's fixed
+    /// The shared part of the built-in DCMA 14-point checks: the plug-in's fixed
     /// facts, its default two-colour scoring and the task tests the checks share.
     /// </summary>
     public abstract class DcmaCriteria : ISPACriteria

@@ -148,8 +148,8 @@ namespace SPAInternal
         }
 
         /// <summary>
-        /// One criterion on one project's tasks: counts by source, justification (D5), value,
-        /// zero denominator (D6) and grading (D2).
+        /// One criterion on one project's tasks: counts by source, justification, value,
+        /// zero denominator and grading.
         /// </summary>
         private Score ScoreCriteria(Criteria criteria, List<IBelrovelTask> tasks, Dictionary<string, ISPACriteria> plugins, List<FilterItem> filters)
         {
@@ -274,7 +274,7 @@ namespace SPAInternal
         }
 
         /// <summary>
-        /// Marks a Score not graded when a prerequisite is not met (D3); a criterion's own error
+        /// Marks a Score not graded when a prerequisite is not met; a criterion's own error
         /// stays as it is.
         /// </summary>
         private static void ApplyPrerequisites(Criteria criteria, Score score, Dictionary<string, Score> scored, Dictionary<string, Criteria> byId)
@@ -306,7 +306,7 @@ namespace SPAInternal
         }
 
         /// <summary>
-        /// The colour of a value by the criterion's grading (rules.md §1, D2).
+        /// The colour of a value by the criterion's grading.
         /// </summary>
         private static ScorecardColors Grade(Criteria criteria, double value)
         {
