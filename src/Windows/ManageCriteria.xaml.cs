@@ -437,11 +437,11 @@ namespace SPA.Windows
             // checked, a weight that does not parse, such as "" or "1-2", fails the save.
             if (this.radioButtonApplyOverallScore.IsChecked == true)
             {
-                double holder = 0;
+                double weight = 0;
                 this.selectedCriteria.Weighted = true;
-                if (double.TryParse(this.textBoxOverallScoreWeight.Text, out holder))
+                if (double.TryParse(this.textBoxOverallScoreWeight.Text, out weight))
                 {
-                    this.selectedCriteria.Weight = holder;
+                    this.selectedCriteria.Weight = weight;
                 }
                 else
                 {
