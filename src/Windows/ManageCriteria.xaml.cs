@@ -150,10 +150,10 @@ namespace SPA.Windows
         {
             SPAInternal.Globals.Log.WriteLogLine(LogType.Trace, "Checking for missing criteria");
 
-            List<string> loadedCriteria = GetMissingCriteriaIds();
+            List<string> missingCriteria = GetMissingCriteriaIds();
 
             // The link offering new criteria shows only when one or more plugin ids are unused.
-            this.glowingTextBlock.Visibility = loadedCriteria.Count() > 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Hidden;
+            this.glowingTextBlock.Visibility = missingCriteria.Count() > 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Hidden;
         }
 
         private List<string> GetMissingCriteriaIds()
@@ -162,8 +162,7 @@ namespace SPA.Windows
             List<string> loadedCriteria = (from p in this.criteriaDict.Values select p.id).ToList();
             // Returns plugin ids that no library-backed criterion in the tree uses yet; Except
             // also drops duplicates. Example: plugins A, B and C with only A in use give B and C.
-            List<string> missing = loadedCriteria.Except(availableCriteria).ToList();
-            return missing;
+            return loadedCriteria.Except(availableCriteria).ToList();
         }
 
         /// <summary>
