@@ -2380,11 +2380,9 @@ namespace SPA.Windows
 			MissingAvailableCriteriaWindow window = new MissingAvailableCriteriaWindow(missingCriteria);
 			if (window.ShowDialog() == true)
 			{
-				List<ISPACriteria> selectedCriteria = window.SelectedCriteria;
-				foreach (ISPACriteria criteria in selectedCriteria)
+				foreach (ISPACriteria criteria in window.SelectedCriteria)
 				{
-					Criteria newCriterion = CreateCriteriaFromPlugin(criteria);
-					this.criteriaCategoriesControl.AddNewCriteria(newCriterion);
+					this.criteriaCategoriesControl.AddNewCriteria(CreateCriteriaFromPlugin(criteria));
 				}
 				// Unsaved until a save, so closing asks about them.
 				this.criteriaChanged = true;
