@@ -1707,10 +1707,10 @@ namespace SPA.Windows
                 {
                     // We want to preserve previous input values if the criteria is the same when changing inputs
                     bool sameCriteria = false;
-                    ISPACriteria spa = wrapper.SPACriteria;
+                    ISPACriteria spaCriteria = wrapper.SPACriteria;
                     // The same plugin keeps the stored input values; only SubType and InputName
                     // are refreshed by index.
-                    if (this.selectedCriteria.CriteriaId == spa.id())
+                    if (this.selectedCriteria.CriteriaId == spaCriteria.id())
                     {
                         sameCriteria = true;
                     }
@@ -1719,7 +1719,7 @@ namespace SPA.Windows
                     {
                         this.selectedCriteria.CriteriaInputs = new List<CriteriaInput>();
                     }
-                    List<CriteriaInput> spaInputs = spa.GetInputs();
+                    List<CriteriaInput> spaInputs = spaCriteria.GetInputs();
 
                     // Don't wipe settings for same plugin, instead just update the labels
                     if (sameCriteria)
@@ -1757,7 +1757,7 @@ namespace SPA.Windows
                         // cancelled.
                         this.selectedCriteria.CriteriaInputs.Clear();
                         spaInputs.ForEach(p => this.selectedCriteria.CriteriaInputs.Add(p.Clone()));
-                        this.selectedCriteria.CriteriaId = spa.id();
+                        this.selectedCriteria.CriteriaId = spaCriteria.id();
                     }
 
                     CriteriaSettingsWindow settingsWindow = new CriteriaSettingsWindow(this.selectedCriteria.CriteriaInputs, this.taskProvider);
