@@ -67,7 +67,7 @@ namespace SPA.Windows
         /// Set while a rejected selection change is being reverted; see
         /// criteriaCategoriesControl_SingleSelectionChanged.
         /// </summary>
-        private bool selecting;
+        private bool revertingSelection;
         private bool criteriaChanged;
         /// <summary>
         /// The stored value is whether two colours were checked, as written by ColorsChanged and
@@ -999,11 +999,11 @@ namespace SPA.Windows
 
             // While a revert is pending, every selection change is ignored without saving, so
             // controls still holding the rejected input are never written into another criterion.
-            if (this.selecting)
+            if (this.revertingSelection)
             {
                 if (this.criteriaCategoriesControl.SelectedCriteria != null)
                 {
-                    this.selecting = false;
+                    this.revertingSelection = false;
                 }
                 return;
             }
@@ -1015,8 +1015,8 @@ namespace SPA.Windows
 				string errorMsg = "";
                 if (!SaveFromControls(out errorMsg))
                 {
-                    this.selecting = true;
-                    // A failed save keeps the old criterion selected. selecting is raised so the
+                    this.revertingSelection = true;
+                    // A failed save keeps the old criterion selected. revertingSelection is raised so the
                     // re-selection event posted here is swallowed, and the flag drops once the
                     // control reports a non-null selection again. Both posts use Loaded priority
                     // and run in posting order, so the tree is restored before the modal error box
