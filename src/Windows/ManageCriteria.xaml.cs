@@ -2369,7 +2369,7 @@ namespace SPA.Windows
             this.userTyped = true;
         }
 
-        private void TextBlock_KeyUp(object sender, KeyEventArgs e)
+        private void TextBoxCriteriaDescription_KeyUp(object sender, KeyEventArgs e)
         {
             this.userTyped = true;
         }
