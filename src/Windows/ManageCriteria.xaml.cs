@@ -972,8 +972,7 @@ namespace SPA.Windows
 				{
 					// Every prerequisite FilterId must be a key of criteriaByFilterId; the indexer
 					// throws KeyNotFoundException otherwise.
-					PrerequisiteGridItem gridItem = new PrerequisiteGridItem(item, this.criteriaByFilterId[item.FilterId].Name);
-					this.DataGrid.Items.Add(gridItem);
+					this.DataGrid.Items.Add(new PrerequisiteGridItem(item, this.criteriaByFilterId[item.FilterId].Name));
 				}
 			}
         }
@@ -1123,8 +1122,7 @@ namespace SPA.Windows
                     {
                         // GetHelpFile must return an absolute URI; a relative path makes this
                         // constructor throw UriFormatException.
-                        Uri uri = new Uri(help, UriKind.Absolute);
-                        this.webBrowserForReferenceContent.Navigate(uri);
+                        this.webBrowserForReferenceContent.Navigate(new Uri(help, UriKind.Absolute));
                         this.webBrowserForReferenceContent.Visibility = System.Windows.Visibility.Visible;
                     }
                     else
@@ -2060,8 +2058,7 @@ namespace SPA.Windows
 			prerequisiteCriteria.FilterId = "NullFilterId";
 			prerequisiteCriteria.IsEqual = true;
 			prerequisiteCriteria.ScoreCardColor = ScorecardColors.Red;
-			PrerequisiteGridItem newItem = new PrerequisiteGridItem(prerequisiteCriteria, "");
-			this.DataGrid.Items.Add(newItem);
+			this.DataGrid.Items.Add(new PrerequisiteGridItem(prerequisiteCriteria, ""));
 		}
 
 		private void buttonRemovePrerequisite_Click(object sender, RoutedEventArgs e)
