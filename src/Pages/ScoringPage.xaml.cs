@@ -215,7 +215,7 @@ namespace SPA.Pages
                             {
                                 new PluginManager.PluginLoader();
                                 Dictionary<string, IOutputRenderer> plugins = SPAPluginLoader.Instance.GetPluginList<IOutputRenderer>(typeof(IOutputRenderer)).ToDictionary(p => p.Id, p => p);
-                                IOutputRenderer outputRenderer = (IOutputRenderer)plugins[renderer.RendererId];
+                                IOutputRenderer outputRenderer = plugins[renderer.RendererId];
 
                                 if (outputRenderer.HasCustomSettings)
                                 {
@@ -271,8 +271,7 @@ namespace SPA.Pages
                                     {
                                         outputError = true;
                                         anyErrors = true;
-                                        string text2 = String.Format("Unable to define output item for report {0}: {1}", reportItem.ReportName, outputRenderer.LastError);
-                                        errorList.Add(text2);
+                                        errorList.Add(String.Format("Unable to define output item for report {0}: {1}", reportItem.ReportName, outputRenderer.LastError));
                                     }
                                     else
                                     {
@@ -361,8 +360,7 @@ namespace SPA.Pages
 
                 ProgressBarScoringProgress.Visibility = Visibility.Collapsed;
                 buttonCancel.IsEnabled = false;
-                ScoringCompletedEventArgs args1 = new ScoringCompletedEventArgs(ScoringCompletedEvent, false, null);
-                RaiseEvent(args1);
+                RaiseEvent(new ScoringCompletedEventArgs(ScoringCompletedEvent, false, null));
                 return false;
             }
             else
@@ -536,8 +534,7 @@ namespace SPA.Pages
 
                 errorList.Add(e.Error.ToFormattedExceptionString());
                 ShowErrorsWarnings();
-                ScoringCompletedEventArgs args1 = new ScoringCompletedEventArgs(ScoringCompletedEvent, false, null);
-                RaiseEvent(args1);
+                RaiseEvent(new ScoringCompletedEventArgs(ScoringCompletedEvent, false, null));
             }
             else
             {
@@ -552,8 +549,7 @@ namespace SPA.Pages
                         TextBlockScoringProgress.Text = "Error: " + scoringEngine.LastError;
                         Globals.Log.WriteLogLine(LogType.Error, "Scoring error: " + scoringEngine.LastError);
                         ProgressBarScoringProgress.Visibility = Visibility.Collapsed;
-                        ScoringCompletedEventArgs args1 = new ScoringCompletedEventArgs(ScoringCompletedEvent, false, outputList);
-                        RaiseEvent(args1);
+                        RaiseEvent(new ScoringCompletedEventArgs(ScoringCompletedEvent, false, outputList));
                         return;
                     }
                     else
@@ -609,7 +605,7 @@ namespace SPA.Pages
                                             foreach (var task in scoringEngine.Tasks)
                                             {
                                                 BelrovelTask newtask = new BelrovelTask();
-                                                ((BelrovelTaskBase)newtask).Convert(task, "", default(Dictionary<string, string>));
+                                                newtask.Convert(task, "", null);
                                                 belrovelTasks.Add(newtask);
                                             }
 
@@ -705,8 +701,7 @@ namespace SPA.Pages
                                                     {
                                                         outputError = true;
                                                         anyErrors = true;
-                                                        string text2 = String.Format("Unable to define output item for report {0}: {1}", reportItem.ReportName, outputRenderer.LastError);
-                                                        errorList.Add(text2);
+                                                        errorList.Add(String.Format("Unable to define output item for report {0}: {1}", reportItem.ReportName, outputRenderer.LastError));
                                                     }
                                                     else
                                                     {
@@ -889,12 +884,7 @@ namespace SPA.Pages
             // Relative pack URI into the SPAInternal assembly's image resources. The file name
             // comes from the output definition.
             string uri = "/SPAInternal;component/assets/images/" + fileName;
-            BitmapImage bi1 = new BitmapImage(new Uri(uri, UriKind.Relative));
-            ImageSource image1 = null;
-
-            image1 = bi1;
-
-            return image1;
+            return new BitmapImage(new Uri(uri, UriKind.Relative));
         }
 
         private ImageSource DecodeImage(IOutputRenderer renderer)
@@ -1094,8 +1084,7 @@ namespace SPA.Pages
                     TextBlockScoringProgress.Text = "Scoring Cancelled";
                 }
                 buttonCancel.IsEnabled = false;
-                ScoringCompletedEventArgs args1 = new ScoringCompletedEventArgs(ScoringCompletedEvent, false, null);
-                RaiseEvent(args1);
+                RaiseEvent(new ScoringCompletedEventArgs(ScoringCompletedEvent, false, null));
             }
 
             Globals.Log.WriteLogLine(LogType.Info, String.Format("Task Extraction finished in {0} seconds", (int)(DateTime.Now - extractionStartDate).TotalSeconds));
