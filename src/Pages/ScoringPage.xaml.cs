@@ -248,8 +248,8 @@ namespace SPA.Pages
                                     outputRenderer.Initialize(renderer.RendererSettings);
                                 }
 
-                                FinalReportOutputInformation fro = new FinalReportOutputInformation();
-                                if (!outputRenderer.RenderOutput(report, fro))
+                                FinalReportOutputInformation finalOutputInfo = new FinalReportOutputInformation();
+                                if (!outputRenderer.RenderOutput(report, finalOutputInfo))
                                 {
                                     lastError = outputRenderer.LastError;
                                     outputError = true;
@@ -304,8 +304,8 @@ namespace SPA.Pages
             // run.
             if ((DataGrid.Items.Count == 1) && (!outputError))
             {
-                OutputItem OutputItemr = DataGrid.Items[0] as OutputItem;
-                ShowOutput(OutputItemr);
+                OutputItem outputItem = DataGrid.Items[0] as OutputItem;
+                ShowOutput(outputItem);
             }
             ScoringCompletedEventArgs args = new ScoringCompletedEventArgs(ScoringCompletedEvent, true, outputList);
             RaiseEvent(args);
@@ -667,9 +667,9 @@ namespace SPA.Pages
                                                     outputRenderer.Initialize(rendererItem.RendererSettings);
                                                 }
 
-                                                FinalReportOutputInformation fro = new FinalReportOutputInformation();
+                                                FinalReportOutputInformation finalOutputInfo = new FinalReportOutputInformation();
                                                 Globals.Log.WriteLogLine(LogType.Detail, "Calling renderer.RenderOutput()");
-                                                if (!outputRenderer.RenderOutput(report, fro))
+                                                if (!outputRenderer.RenderOutput(report, finalOutputInfo))
                                                 {
                                                     lastError = outputRenderer.LastError;
                                                     outputError = true;
@@ -823,23 +823,23 @@ namespace SPA.Pages
 
         private List<OutputItem> CreateOutputItems(IOutputRenderer renderer, List<OutputDefinition> outputDefinitions, ReportSetItem reportSet, ReportItem reportItem)
         {
-            List<OutputItem> ol = new List<OutputItem>();
+            List<OutputItem> createdItems = new List<OutputItem>();
 
-            List<OutputDefinition> outputItemList = null;
+            List<OutputDefinition> definitions = null;
 
             if (renderer != null)
             {
-                outputItemList = renderer.FinalOutputs;
+                definitions = renderer.FinalOutputs;
             }
             else
             {
-                outputItemList = outputDefinitions;
+                definitions = outputDefinitions;
             }
 
-            // outputItemList comes from the renderer's FinalOutputs when a renderer is given,
+            // definitions come from the renderer's FinalOutputs when a renderer is given,
             // otherwise from outputDefinitions. A null list throws here, and the exception is
             // caught by the caller's try block.
-            foreach (OutputDefinition d in outputItemList)
+            foreach (OutputDefinition d in definitions)
             {
                 OutputItem oi = new OutputItem();
 
@@ -873,10 +873,10 @@ namespace SPA.Pages
                 // for this call. Callers use the returned list to mark errors on the rows they
                 // just created.
                 outputItems.Add(oi);
-                ol.Add(oi);
+                createdItems.Add(oi);
             }
 
-            return ol;
+            return createdItems;
         }
 
         private ImageSource DecodeImageFile(string fileName)
@@ -889,18 +889,18 @@ namespace SPA.Pages
 
         private ImageSource DecodeImage(IOutputRenderer renderer)
         {
-            ImageSource image1 = null;
+            ImageSource image = null;
 
             if (renderer != null && !String.IsNullOrEmpty(renderer.SmallImageFileName))
             {
                 string uri = "/SPAInternal;component/assets/images/" + renderer.SmallImageFileName;
-                BitmapImage bi1 = new BitmapImage(new Uri(uri, UriKind.Relative));
-                if (bi1 != null)
+                BitmapImage bitmap = new BitmapImage(new Uri(uri, UriKind.Relative));
+                if (bitmap != null)
                 {
-                    image1 = bi1;
+                    image = bitmap;
                 }
             }
-            return image1;
+            return image;
         }
 
         void hyperlinkLaunchReport_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -1209,7 +1209,7 @@ namespace SPA.Pages
             //This will force the code inside it to be executed in the context of the UI thread.
             Dispatcher currDispatcher = TextBlockScoringProgress.Dispatcher;
 
-            ThreadStart thr = () =>
+            ThreadStart updateLabels = () =>
             {
                 TextBlockScoringProgress.Text = "Project: " + e.ProjectName + "\n" + e.StatusText;
                 if (totalTaskCount > 0)
@@ -1255,7 +1255,7 @@ namespace SPA.Pages
                 // BeginInvoke queues the delegate and returns at once. The delegate reads
                 // taskExtractCount and totalTaskCount when it runs on the UI thread, not when it
                 // is posted, so the label can show a count later than this event's.
-                currDispatcher.BeginInvoke(DispatcherPriority.Send, thr);
+                currDispatcher.BeginInvoke(DispatcherPriority.Send, updateLabels);
                 lastUIUpdate = DateTime.Now;
             }
         }
