@@ -77,11 +77,11 @@ namespace SPA.Pages
 
             // Criteria are matched by FilterId against each entry's CriteriaId. Entries whose ID
             // is not in the library are dropped without notice.
-            var rowItems = criteriaList.Join(columnInformation, p=>p.FilterId, o=>o.CriteriaId, (p, o)=>p).ToList();
-            var columnItems = criteriaList.Join(rowInformation, p=>p.FilterId, o=>o.CriteriaId, (p, o)=>p).ToList();
+            var columnItems = criteriaList.Join(columnInformation, p=>p.FilterId, o=>o.CriteriaId, (p, o)=>p).ToList();
+            var rowItems = criteriaList.Join(rowInformation, p=>p.FilterId, o=>o.CriteriaId, (p, o)=>p).ToList();
 
-            rowItems.ForEach(t => ColumnHeaders.Add(t));
-            columnItems.ForEach(t => RowHeaders.Add(t));
+            columnItems.ForEach(t => ColumnHeaders.Add(t));
+            rowItems.ForEach(t => RowHeaders.Add(t));
 
             // Detached first, so a repeated Initialize does not handle each change twice.
             PreviewGrid.MatrixReportChanged -= PreviewGrid_MatrixReportChanged;
