@@ -92,7 +92,7 @@ namespace SPA.Pages
 			// setup the report outputs panel.
 
 			var outputRenderers = OutputRendererPluginManager.Instance.GetOutputRendererList();
-			var dictionary = outputRenderers.ToDictionary(p => p.Id);
+			var renderersById = outputRenderers.ToDictionary(p => p.Id);
 
 			var report = ReportPluginManager.Instance.GetReport(reportItem.ReportId);
 
@@ -107,7 +107,7 @@ namespace SPA.Pages
 			rendererSettings.Clear();
 			foreach (TargetOutputItem item in reportItem.TargetOutputs)
 			{
-				listBoxConfiguredOutputs.SelectedItems.Add(dictionary[item.RendererId]);
+				listBoxConfiguredOutputs.SelectedItems.Add(renderersById[item.RendererId]);
 				rendererSettings.Add(item.RendererId, item.RendererSettings);
 			}
 
@@ -354,9 +354,9 @@ namespace SPA.Pages
 			this.criteriaList.Clear();
 			this.criteriaMap.Clear();
 
-			string CriteriaFileName = System.IO.Path.Combine(Globals.AppDataPath, Globals.CriteriaLibraryFileName);
+			string criteriaFileName = System.IO.Path.Combine(Globals.AppDataPath, Globals.CriteriaLibraryFileName);
             List<Criteria> openedCriteria = new List<Criteria>();
-            criteriaFileManager.Open(ref openedCriteria, CriteriaFileName, false);
+            criteriaFileManager.Open(ref openedCriteria, criteriaFileName, false);
             this.criteriaList = new ObservableCollection<Criteria>(openedCriteria);
 
 			foreach (var item in this.criteriaList)
@@ -381,7 +381,7 @@ namespace SPA.Pages
 			RebindCriteriaCategories();
 		}
 
-		private void SetupReportPanel(string ReportTypeId, bool embeddedCriteria)
+		private void SetupReportPanel(string reportId, bool embeddedCriteriaUsed)
 		{
 			// The Global Score tab is hidden unless the report is the overall-score plugin.
 			tabItemGlobalScore.Visibility = Visibility.Collapsed;
@@ -389,7 +389,7 @@ namespace SPA.Pages
 
 			// An embedded-criteria report only shows its fixed list. The early return skips
 			// report-type setup and matrix initialization.
-			if (embeddedCriteria)
+			if (embeddedCriteriaUsed)
 			{
 				gridMatrix.Visibility = Visibility.Collapsed;
 				gridSimpleList.Visibility = Visibility.Collapsed;
@@ -403,10 +403,9 @@ namespace SPA.Pages
 
 			// Known internal report types are handled here, and any other id is treated as a
 			// plugin. The default case leaves the panels as they are.
-			if (ReportTypeIds.ReportType.ContainsKey(ReportTypeId))
+			if (ReportTypeIds.ReportType.ContainsKey(reportId))
 			{
-				InternalReportType reportTypeId = ReportTypeIds.ReportType[ReportTypeId];
-				switch (reportTypeId)
+				switch (ReportTypeIds.ReportType[reportId])
 				{
 					case InternalReportType.Design:        // Simple Criteria List.  Same as no settings.  Design report is built in.
 					case InternalReportType.NoSettings:    // Simple Criteria List
@@ -502,11 +501,11 @@ namespace SPA.Pages
 				//Hand the current settings to the setup panel
 				tempExistingReportSetupPanel.Tag = tempCurrentSetupSettings;
 
-				var closedWithCancel = tempWin.ShowDialog();
+				var dialogResult = tempWin.ShowDialog();
 
 				// ShowDialog returns bool?; both true and null pass this check. Settings are saved
 				// only when it did not return false.
-				if (closedWithCancel != false)      //If the user canceled, don't save
+				if (dialogResult != false)      //If the user canceled, don't save
 				{
 					//Save off the initial settings ONLY if the user didn't cancel
 					if (plugin.SaveInitialSettings(currentReportGuid) == false)
@@ -574,18 +573,18 @@ namespace SPA.Pages
 				{
 					if (item is IOutputRenderer)
 					{
-						var i = item as IOutputRenderer;
+						var renderer = item as IOutputRenderer;
 
 						TargetOutputItem output = new TargetOutputItem
 						{
-							TargetName = i.RendererName,
-							RendererId = i.Id,
+							TargetName = renderer.RendererName,
+							RendererId = renderer.Id,
 							TargetNameId = Guid.NewGuid().ToString()
 						};
 
-						if (rendererSettings.ContainsKey(i.Id) && rendererSettings[i.Id] != null)
+						if (rendererSettings.ContainsKey(renderer.Id) && rendererSettings[renderer.Id] != null)
 						{
-							output.RendererSettings = rendererSettings[i.Id].ToSerializableDictionary();
+							output.RendererSettings = rendererSettings[renderer.Id].ToSerializableDictionary();
 						}
 
 						this.reportItem.TargetOutputs.Add(output);
