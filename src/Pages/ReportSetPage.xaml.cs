@@ -235,8 +235,7 @@ namespace SPA.Pages
 			}
 
 			// Raised after every kind of change, including moves and clears.
-			RoutedEventArgs args = new RoutedEventArgs(ReportItemChangedEvent);
-			this.RaiseEvent(args);
+			this.RaiseEvent(new RoutedEventArgs(ReportItemChangedEvent));
 
 		}
 
@@ -496,10 +495,8 @@ namespace SPA.Pages
 
 				ReportSetupWindow tempWin = new ReportSetupWindow(tempExistingReportSetupPanel);
 
-				object tempCurrentSetupSettings = plugin.GetInitialSettings(currentReportGuid);
-
 				//Hand the current settings to the setup panel
-				tempExistingReportSetupPanel.Tag = tempCurrentSetupSettings;
+				tempExistingReportSetupPanel.Tag = plugin.GetInitialSettings(currentReportGuid);
 
 				var dialogResult = tempWin.ShowDialog();
 
@@ -538,8 +535,7 @@ namespace SPA.Pages
 
 		private void matrixPreviewControl_ReportItemsChanged(object sender, RoutedEventArgs e)
 		{
-			RoutedEventArgs args = new RoutedEventArgs(ReportItemChangedEvent);
-			this.RaiseEvent(args);
+			this.RaiseEvent(new RoutedEventArgs(ReportItemChangedEvent));
 		}
 
 		#region MasterPage methods
@@ -591,8 +587,7 @@ namespace SPA.Pages
 					}
 				}
 
-				RoutedEventArgs args = new RoutedEventArgs(ReportItemChangedEvent);
-				this.RaiseEvent(args);
+				this.RaiseEvent(new RoutedEventArgs(ReportItemChangedEvent));
 
 			}
 
@@ -646,8 +641,7 @@ namespace SPA.Pages
 				    if (outputItem != null)
 					    outputItem.RendererSettings = settings.ToSerializableDictionary();
 
-				    RoutedEventArgs args = new RoutedEventArgs(ReportItemChangedEvent);
-				    this.RaiseEvent(args);
+				    this.RaiseEvent(new RoutedEventArgs(ReportItemChangedEvent));
 
                 }
 			}
@@ -775,11 +769,9 @@ namespace SPA.Pages
 			// The Move raises a Move action, which swaps the two fields' sort orders.
 			viewSource.Move(ndx, ndx - 1);
 
-			ListBox box = listBoxDisplayedItems;
-
-			if (box != null)
+			if (listBoxDisplayedItems != null)
 			{
-				box.ScrollIntoView(viewSource[ndx - 1]);
+				listBoxDisplayedItems.ScrollIntoView(viewSource[ndx - 1]);
 			}
 
 
@@ -805,10 +797,9 @@ namespace SPA.Pages
 
 			viewSource.Move(ndx, ndx + 1);
 
-			ListBox box = listBoxDisplayedItems;
-			if (box != null)
+			if (listBoxDisplayedItems != null)
 			{
-				box.ScrollIntoView(viewSource[ndx + 1]);
+				listBoxDisplayedItems.ScrollIntoView(viewSource[ndx + 1]);
 			}
 		}
 		#endregion
