@@ -120,8 +120,7 @@ namespace SPA.Pages
             }
 
             // Raised only after ReportItems is complete, so listeners see the whole new layout.
-            var newArgs = new RoutedEventArgs(ReportItemsChangedEvent);
-            RaiseEvent(newArgs);        
+            RaiseEvent(new RoutedEventArgs(ReportItemsChangedEvent));
         }
 
         protected override void OnInitialized(EventArgs e)

@@ -96,8 +96,7 @@ namespace SPA.Pages
             ProjectSetItem setItem = this.DataGrid.SelectedItem as ProjectSetItem;
             if (setItem != null)
             {
-                SetItemEventArgs argsEvent = new SetItemEventArgs(ProjectSetSelectedEvent, setItem);
-                this.RaiseEvent(argsEvent);
+                this.RaiseEvent(new SetItemEventArgs(ProjectSetSelectedEvent, setItem));
             }
         }
 

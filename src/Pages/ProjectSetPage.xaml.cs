@@ -107,8 +107,7 @@ namespace SPA.Pages
 
             // The event bubbles so a host can react. It carries projectSetItem, which is null when
             // SetItem is not a ProjectSetItem.
-            SetItemEventArgs argsEvent = new SetItemEventArgs(ProjectSetChangedEvent, projectSetItem);
-            this.RaiseEvent(argsEvent);
+            this.RaiseEvent(new SetItemEventArgs(ProjectSetChangedEvent, projectSetItem));
         }
 
         /// <summary>
@@ -319,8 +318,7 @@ namespace SPA.Pages
 
                     // Listeners are told first, then the grid is rebuilt so the row shows the new
                     // prefilter state.
-                    SetItemEventArgs argsEvent = new SetItemEventArgs(ProjectSetChangedEvent, projectSetItem);
-                    this.RaiseEvent(argsEvent);
+                    this.RaiseEvent(new SetItemEventArgs(ProjectSetChangedEvent, projectSetItem));
                     
                     BuildGridList();
                 }

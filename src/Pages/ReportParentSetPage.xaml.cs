@@ -70,8 +70,7 @@ namespace SPA.Pages {
     private void DataGrid_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
       ReportSetItem reportSetItem = this.DataGrid.SelectedItem as ReportSetItem;
       if (reportSetItem != null) {
-        SetItemEventArgs args = new SetItemEventArgs(ReportParentSetPage.ReportSetSelectedEvent, reportSetItem);
-        RaiseEvent(args);
+        RaiseEvent(new SetItemEventArgs(ReportParentSetPage.ReportSetSelectedEvent, reportSetItem));
       }
     }
 
