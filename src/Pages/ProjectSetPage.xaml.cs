@@ -331,7 +331,7 @@ namespace SPA.Pages
             // handled, so no menu appears.
             if (!projectSetItem.Singleton)
             {
-                ((FrameworkElement)this.DataGrid).ContextMenu = this.Resources["contextMenuProjectSet"] as ContextMenu;
+                this.DataGrid.ContextMenu = this.Resources["contextMenuProjectSet"] as ContextMenu;
             }
             else
             {
@@ -374,7 +374,7 @@ namespace SPA.Pages
 
             if (row != null)
             {
-                this.clickedFileItem = ((FrameworkElement)row).DataContext as FileItem;
+                this.clickedFileItem = row.DataContext as FileItem;
             }
             else
             {
