@@ -56,8 +56,7 @@ namespace SPA.Pages {
 
     public override string PageTitle {
       get {
-        string pageTitle = "Welcome Page";
-        return pageTitle;
+        return "Welcome Page";
       }
       set {
       }
@@ -65,8 +64,7 @@ namespace SPA.Pages {
 
     public override bool CanPrint {
       get {
-        bool result = false;
-        return result;
+        return false;
       }
     }
 

@@ -196,8 +196,7 @@ namespace SPA.Pages
 			string title = PageTitle;
 
 			// Only SetItem and the title are journaled; TreeSetItem is not restored.
-			MasterPageState cs = new MasterPageState(SetItem, title);
-			return cs;
+			return new MasterPageState(SetItem, title);
 		}
 
 		#region INotifyPropertyChanged Members

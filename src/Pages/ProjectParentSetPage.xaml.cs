@@ -74,8 +74,7 @@ namespace SPA.Pages
         {
             get 
             {
-                string title = "Project Sets";
-                return title; 
+                return "Project Sets";
             }
             set { }
         }

@@ -80,8 +80,7 @@ namespace SPA.Pages {
 
     public override string PageTitle {
       get {
-        string pageTitle = "Report Sets";
-        return pageTitle;
+        return "Report Sets";
       }
       // The title is fixed, and assigned values are ignored.
       set {
@@ -90,8 +89,7 @@ namespace SPA.Pages {
 
     public override bool CanPrint {
       get {
-        bool result = false;
-        return result;
+        return false;
       }
     }
 
