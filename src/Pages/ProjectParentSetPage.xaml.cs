@@ -57,12 +57,10 @@ namespace SPA.Pages
         {
             // Rows go straight into Items, not through ItemsSource. TreeSetItem must be non-null.
             this.DataGrid.Items.Clear();
-            ObservableCollection<TreeSetItem> sets = this.TreeSetItem.Children;
-            foreach (TreeSetItem item in sets)
+            foreach (TreeSetItem item in this.TreeSetItem.Children)
             {
                 // A child whose SetItem is not a ProjectSetItem adds a null row.
-                ProjectSetItem projectSet = item.SetItem as ProjectSetItem;
-                this.DataGrid.Items.Add(projectSet); 
+                this.DataGrid.Items.Add(item.SetItem as ProjectSetItem);
             }
         }
 

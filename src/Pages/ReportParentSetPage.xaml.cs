@@ -56,10 +56,8 @@ namespace SPA.Pages {
     /// </summary>
     private void BuildReportSetGrid() {
       DataGrid.Items.Clear();
-      ObservableCollection<TreeSetItem> sets = this.TreeSetItem.Children;
-      foreach (TreeSetItem tsi in sets) {
-        ReportSetItem rsi = tsi.SetItem as ReportSetItem;
-        DataGrid.Items.Add(rsi);
+      foreach (TreeSetItem child in this.TreeSetItem.Children) {
+        DataGrid.Items.Add(child.SetItem as ReportSetItem);
       }
     }
 
