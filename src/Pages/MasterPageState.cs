@@ -30,9 +30,9 @@ namespace SPA.Pages
             _journalEntry = journalEntry;
         }
 
-        public MasterPageState(TreeSetItem setItem, string journalEntry)
+        public MasterPageState(TreeSetItem treeSetItem, string journalEntry)
         {
-            this.TreeSetItem = setItem;
+            this.TreeSetItem = treeSetItem;
             _journalEntry = journalEntry;
         }
 
