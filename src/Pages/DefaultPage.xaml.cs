@@ -103,11 +103,11 @@ namespace SPA.Pages {
       TutorialUserControl tutorial = sender as TutorialUserControl;
       if (tutorial != null) {
         if (!String.IsNullOrEmpty(tutorial.TutorialLink)) {
-          string stringPath = System.IO.Path.Combine(Win32Helper.GetSPAHelpLocation(), "Tutorials");
+          string tutorialPath = System.IO.Path.Combine(Win32Helper.GetSPAHelpLocation(), "Tutorials");
           // Plain concatenation keeps a link with a leading separator under Tutorials, where
           // Path.Combine would treat it as rooted.
-          stringPath = stringPath + @"\" + tutorial.TutorialLink;
-          Process.Start(stringPath);
+          tutorialPath = tutorialPath + @"\" + tutorial.TutorialLink;
+          Process.Start(tutorialPath);
         }
       }
     }
