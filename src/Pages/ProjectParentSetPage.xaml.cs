@@ -87,7 +87,7 @@ namespace SPA.Pages
         #endregion
 
         #region Page Control Event Handlers
-        private void DataGrid_MouseDown(object sender, MouseButtonEventArgs e)
+        private void DataGrid_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // This reports the selection the click made; with no selection, nothing is raised.
             ProjectSetItem setItem = this.DataGrid.SelectedItem as ProjectSetItem;

@@ -65,7 +65,7 @@ namespace SPA.Pages {
     /// The event is raised only when the grid's selected item is a ReportSetItem. A click with no
     /// such selection raises nothing.
     /// </summary>
-    private void DataGrid_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
+    private void DataGrid_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
       ReportSetItem reportSetItem = this.DataGrid.SelectedItem as ReportSetItem;
       if (reportSetItem != null) {
         RaiseEvent(new SetItemEventArgs(ReportParentSetPage.ReportSetSelectedEvent, reportSetItem));
