@@ -42,15 +42,14 @@ namespace SPA.Windows
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            ThreadStart method = null;
-            ColumnDefinition definition = new ColumnDefinition();
-            ColumnDefinition definition2 = new ColumnDefinition();
-            definition.Width = new GridLength(150.0);
+            ColumnDefinition labelColumn = new ColumnDefinition();
+            ColumnDefinition editorColumn = new ColumnDefinition();
+            labelColumn.Width = new GridLength(150.0);
             // Column 0 holds labels at a fixed 150 px. Column 1 sizes to its editor.
-            definition2.Width = new GridLength(0.0, GridUnitType.Auto);
+            editorColumn.Width = new GridLength(0.0, GridUnitType.Auto);
             this.gridCriteriaParameters.Margin = new Thickness(5.0);
-            this.gridCriteriaParameters.ColumnDefinitions.Add(definition);
-            this.gridCriteriaParameters.ColumnDefinitions.Add(definition2);
+            this.gridCriteriaParameters.ColumnDefinitions.Add(labelColumn);
+            this.gridCriteriaParameters.ColumnDefinitions.Add(editorColumn);
             if (this.taskProvider != null)
             {
                 this.fields = this.taskProvider.GetCustomFields();
@@ -59,20 +58,15 @@ namespace SPA.Windows
             {
                 App.ShowErrorBox("No projects are configured in the Projects tree.  Please add at least one project so that the Analyzer may load custom fields.");
                 // The close is queued so it runs after this Loaded handler returns, not during it.
-                Dispatcher dispatcher = base.Dispatcher;
-                if (method == null)
-                {
-                    method = delegate {
-                        base.DialogResult = false;
-                        base.Close();
-                    };
-                }
-                dispatcher.BeginInvoke(DispatcherPriority.Normal, method);
+                base.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart) delegate {
+                    base.DialogResult = false;
+                    base.Close();
+                });
                 return;
             }
-            System.Collections.Generic.List<SPACommon.CriteriaInput> inputs = new System.Collections.Generic.List<SPACommon.CriteriaInput>();
+            System.Collections.Generic.List<SPACommon.CriteriaInput> group = new System.Collections.Generic.List<SPACommon.CriteriaInput>();
             // True while a run of sub-typed inputs is being collected.
-            bool flag = false;
+            bool collectingGroup = false;
             using (System.Collections.Generic.List<SPACommon.CriteriaInput>.Enumerator enumerator = this.inputs.GetEnumerator())
             {
                 while (enumerator.MoveNext())
@@ -83,28 +77,28 @@ namespace SPA.Windows
                     // result is a row for A, one BetweenControl for [B, C], then a row for D.
                     if (item.SubType != SPACommon.CriteriaSubType.None)
                     {
-                        if (!flag)
+                        if (!collectingGroup)
                         {
-                            flag = true;
+                            collectingGroup = true;
                         }
-                        inputs.Add(item);
+                        group.Add(item);
                         continue;
                     }
                     // A plain input ends the current group. The group is flushed first so its row
                     // comes before this input's row.
-                    if (flag)
+                    if (collectingGroup)
                     {
-                        this.HandleSubType(inputs);
-                        inputs = new System.Collections.Generic.List<SPACommon.CriteriaInput>();
-                        flag = false;
+                        this.HandleSubType(group);
+                        group = new System.Collections.Generic.List<SPACommon.CriteriaInput>();
+                        collectingGroup = false;
                     }
                     this.AddInput(item);
                 }
             }
             // Flushes a group that runs to the end of the list.
-            if (flag)
+            if (collectingGroup)
             {
-                this.HandleSubType(inputs);
+                this.HandleSubType(group);
             }
             this.gridCriteriaParameters.InvalidateArrange();
             this.gridCriteriaParameters.UpdateLayout();
