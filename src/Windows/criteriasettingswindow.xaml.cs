@@ -111,39 +111,36 @@ namespace SPA.Windows
             // The first input's subtype decides the control for the whole group.
             if (inputs[0].SubType == SPACommon.CriteriaSubType.Between)
             {
-                BetweenControl element = new BetweenControl();
-                element.Inputs = inputs;
+                BetweenControl betweenControl = new BetweenControl();
+                betweenControl.Inputs = inputs;
                 // The list tag lets ButtonOK_Click tell this control apart from single-input
                 // editors, which carry a CriteriaInput tag.
-                element.Tag = inputs;
-                RowDefinition definition = new RowDefinition();
-                this.gridCriteriaParameters.RowDefinitions.Add(definition);
-                Thickness thickness = new Thickness(5.0);
-                element.Margin = thickness;
-                Grid.SetRow(element, this.rowCount);
-                Grid.SetColumn(element, 0);
-                Grid.SetColumnSpan(element, 2);
-                this.gridCriteriaParameters.Children.Add(element);
+                betweenControl.Tag = inputs;
+                this.gridCriteriaParameters.RowDefinitions.Add(new RowDefinition());
+                betweenControl.Margin = new Thickness(5.0);
+                Grid.SetRow(betweenControl, this.rowCount);
+                Grid.SetColumn(betweenControl, 0);
+                Grid.SetColumnSpan(betweenControl, 2);
+                this.gridCriteriaParameters.Children.Add(betweenControl);
                 this.rowCount++;
             }
         }
 
         private void AddInput(SPACommon.CriteriaInput input)
         {
-            TextBlock element = new TextBlock();
-            element.Text = input.InputName + ":";
-            element.Visibility = Visibility.Visible;
-            RowDefinition definition = new RowDefinition();
-            this.gridCriteriaParameters.RowDefinitions.Add(definition);
+            TextBlock label = new TextBlock();
+            label.Text = input.InputName + ":";
+            label.Visibility = Visibility.Visible;
+            this.gridCriteriaParameters.RowDefinitions.Add(new RowDefinition());
             Thickness thickness = new Thickness(5.0);
             // A CheckBox shows its own name as content, so it gets no separate label. Column 0
             // stays empty on that row.
             if (input.InputType != SPACommon.CriteriaInputType.CheckBox)
             {
-                element.Margin = thickness;
-                Grid.SetRow(element, this.rowCount);
-                Grid.SetColumn(element, 0);
-                this.gridCriteriaParameters.Children.Add(element);
+                label.Margin = thickness;
+                Grid.SetRow(label, this.rowCount);
+                Grid.SetColumn(label, 0);
+                this.gridCriteriaParameters.Children.Add(label);
             }
             switch (input.InputType)
             {
@@ -151,16 +148,16 @@ namespace SPA.Windows
                 // TextBox. ButtonOK_Click parses the text according to InputType.
                 default:
                 {
-                    TextBox box = new TextBox();
-                    box.Tag = input;
+                    TextBox textBox = new TextBox();
+                    textBox.Tag = input;
                     if (input.InputValue != null)
                     {
-                        box.Text = input.InputValue.ToString();
+                        textBox.Text = input.InputValue.ToString();
                     }
-                    Grid.SetRow(box, this.rowCount);
-                    Grid.SetColumn(box, 1);
-                    box.Margin = thickness;
-                    this.gridCriteriaParameters.Children.Add(box);
+                    Grid.SetRow(textBox, this.rowCount);
+                    Grid.SetColumn(textBox, 1);
+                    textBox.Margin = thickness;
+                    this.gridCriteriaParameters.Children.Add(textBox);
                     break;
                 }
                 case SPACommon.CriteriaInputType.Date:
@@ -171,11 +168,11 @@ namespace SPA.Windows
                     // current culture.
                     if ((input.InputValue != null) && (input.InputValue.ToString().Length > 0))
                     {
-                        picker.Value = new DateTime?(Convert.ToDateTime(input.InputValue));
+                        picker.Value = Convert.ToDateTime(input.InputValue);
                     }
                     else
                     {
-                        picker.Value = new DateTime?(DateTime.Today);
+                        picker.Value = DateTime.Today;
                     }
                     Grid.SetRow(picker, this.rowCount);
                     Grid.SetColumn(picker, 1);
@@ -193,7 +190,7 @@ namespace SPA.Windows
                     {
                         // The box stays unchecked when there is no value. Convert.ToBoolean throws
                         // on text other than true or false.
-                        checkBox.IsChecked = new bool?(Convert.ToBoolean(input.InputValue));
+                        checkBox.IsChecked = Convert.ToBoolean(input.InputValue);
                     }
                     Grid.SetRow(checkBox, this.rowCount);
                     Grid.SetColumn(checkBox, 1);
@@ -203,23 +200,22 @@ namespace SPA.Windows
                 }
                 case SPACommon.CriteriaInputType.CriteriaOperatorBox:
                 {
-                    ComboBox box2 = new ComboBox();
-                    box2.Tag = input;
+                    ComboBox operatorBox = new ComboBox();
+                    operatorBox.Tag = input;
                     // All operator boxes share one list. SelectedValue is matched against
                     // OperatorType.
-                    box2.ItemsSource = this.operatorList;
-                    box2.DisplayMemberPath = "CriteriaOperatorText";
-                    box2.SelectedValuePath = "OperatorType";
+                    operatorBox.ItemsSource = this.operatorList;
+                    operatorBox.DisplayMemberPath = "CriteriaOperatorText";
+                    operatorBox.SelectedValuePath = "OperatorType";
                     if ((input.InputValue != null) && (input.InputValue.ToString().Length > 0))
                     {
                         // A non-empty value must unbox to the operator type, or this cast throws.
-                        SPACommon.CriteriaOperatorType type = (SPACommon.CriteriaOperatorType) input.InputValue;
-                        box2.SelectedValue = type;
+                        operatorBox.SelectedValue = (SPACommon.CriteriaOperatorType) input.InputValue;
                     }
-                    Grid.SetRow(box2, this.rowCount);
-                    Grid.SetColumn(box2, 1);
-                    box2.Margin = thickness;
-                    this.gridCriteriaParameters.Children.Add(box2);
+                    Grid.SetRow(operatorBox, this.rowCount);
+                    Grid.SetColumn(operatorBox, 1);
+                    operatorBox.Margin = thickness;
+                    this.gridCriteriaParameters.Children.Add(operatorBox);
                     break;
                 }
                 case SPACommon.CriteriaInputType.CustomField:
