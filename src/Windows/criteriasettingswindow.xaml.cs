@@ -249,8 +249,8 @@ namespace SPA.Windows
 
         private void ButtonOK_Click(object sender, RoutedEventArgs e)
         {
-            bool flag = false;
-            string str = "";
+            bool hasErrors = false;
+            string errorText = "";
             foreach (UIElement element in this.gridCriteriaParameters.Children)
             {
                 // Labels are TextBlocks, not Controls, so only editors are visited.
@@ -262,7 +262,7 @@ namespace SPA.Windows
                         foreach (SPACommon.CriteriaInput input in this.inputs)
                         {
                             SPACommon.CriteriaInput tag = control.Tag as SPACommon.CriteriaInput;
-                            System.Collections.Generic.List<SPACommon.CriteriaInput> list2 = control.Tag as System.Collections.Generic.List<SPACommon.CriteriaInput>;
+                            System.Collections.Generic.List<SPACommon.CriteriaInput> groupTag = control.Tag as System.Collections.Generic.List<SPACommon.CriteriaInput>;
                             // Inputs are matched to editors by reference, through the Tag set in
                             // AddInput.
                             if ((tag != null) && (tag == input))
@@ -271,10 +271,10 @@ namespace SPA.Windows
                                 {
                                     case SPACommon.CriteriaInputType.CheckBox:
                                     {
-                                        CheckBox box = (CheckBox) control;
+                                        CheckBox checkBox = (CheckBox) control;
                                         // IsChecked is never null here because the CheckBox is not
                                         // three-state.
-                                        input.InputValue = box.IsChecked.Value;
+                                        input.InputValue = checkBox.IsChecked.Value;
                                         break;
                                     }
 
@@ -288,29 +288,29 @@ namespace SPA.Windows
 
                                     case SPACommon.CriteriaInputType.StandardText:
                                     {
-                                        TextBox box2 = control as TextBox;
-                                        input.InputValue = box2.Text;
+                                        TextBox textBox = control as TextBox;
+                                        input.InputValue = textBox.Text;
                                         break;
                                     }
 
                                     case SPACommon.CriteriaInputType.Numeric:
                                     {
-                                        TextBox box3 = control as TextBox;
-                                        if (box3.Text.Length > 0)
+                                        TextBox textBox = control as TextBox;
+                                        if (textBox.Text.Length > 0)
                                         {
                                             double result = 0.0;
                                             // The text is parsed with the current culture. On
                                             // failure, the old InputValue is kept and an error is
                                             // added.
-                                            if (double.TryParse(box3.Text, out result))
+                                            if (double.TryParse(textBox.Text, out result))
                                             {
                                                 input.InputValue = result;
                                             }
                                             else
                                             {
-                                                flag = true;
-                                                str = str + "Not a valid number for parameter: " + input.InputName;
-                                                str = str + Environment.NewLine;
+                                                hasErrors = true;
+                                                errorText = errorText + "Not a valid number for parameter: " + input.InputName;
+                                                errorText = errorText + Environment.NewLine;
                                             }
                                         }
                                         else
@@ -322,21 +322,21 @@ namespace SPA.Windows
                                     }
                                     case SPACommon.CriteriaInputType.Integer:
                                     {
-                                        TextBox box5 = control as TextBox;
-                                        if (box5.Text.Length > 0)
+                                        TextBox textBox = control as TextBox;
+                                        if (textBox.Text.Length > 0)
                                         {
                                             int number = 0;
                                             // Text such as "3.5" fails here and is reported as not
                                             // a valid number.
-                                            if (int.TryParse(box5.Text, out number))
+                                            if (int.TryParse(textBox.Text, out number))
                                             {
                                                 input.InputValue = number;
                                             }
                                             else
                                             {
-                                                flag = true;
-                                                str = str + "Not a valid number for parameter: " + input.InputName;
-                                                str = str + Environment.NewLine;
+                                                hasErrors = true;
+                                                errorText = errorText + "Not a valid number for parameter: " + input.InputName;
+                                                errorText = errorText + Environment.NewLine;
                                             }
                                         }
                                         else
@@ -348,29 +348,29 @@ namespace SPA.Windows
                                     case SPACommon.CriteriaInputType.CriteriaOperatorBox:
                                     case SPACommon.CriteriaInputType.CustomField:
                                     {
-                                        ComboBox box4 = (ComboBox) control;
-                                        if (box4.SelectedValue == null)
+                                        ComboBox comboBox = (ComboBox) control;
+                                        if (comboBox.SelectedValue == null)
                                         {
-                                            flag = true;
-                                            str = str + "Not a valid selection for parameter: " + input.InputName;
-                                            str = str + Environment.NewLine;
+                                            hasErrors = true;
+                                            errorText = errorText + "Not a valid selection for parameter: " + input.InputName;
+                                            errorText = errorText + Environment.NewLine;
                                         }
-                                        else if (box4.SelectedValue is SPACommon.CriteriaFieldDefinition)
+                                        else if (comboBox.SelectedValue is SPACommon.CriteriaFieldDefinition)
                                         {
-                                            input.FieldDef = box4.SelectedValue as SPACommon.CriteriaFieldDefinition;
+                                            input.FieldDef = comboBox.SelectedValue as SPACommon.CriteriaFieldDefinition;
                                         }
                                         else
                                         {
                                             // With SelectedValuePath set, this is the OperatorType
                                             // or the field's Name string, so this branch is the
                                             // one normally taken.
-                                            input.InputValue = box4.SelectedValue;
+                                            input.InputValue = comboBox.SelectedValue;
                                             if (input.FieldDef != null)
                                             {
-                                                input.FieldDef.Name = box4.SelectedValue.ToString();
+                                                input.FieldDef.Name = comboBox.SelectedValue.ToString();
                                                 // The selected name must match a CriteriaFieldType
                                                 // member, or Enum.Parse throws ArgumentException.
-                                                input.FieldDef.FieldType = (SPACommon.CriteriaFieldType) Enum.Parse(typeof(SPACommon.CriteriaFieldType), box4.SelectedValue.ToString());
+                                                input.FieldDef.FieldType = (SPACommon.CriteriaFieldType) Enum.Parse(typeof(SPACommon.CriteriaFieldType), comboBox.SelectedValue.ToString());
                                             }
                                         }
                                         break;
@@ -379,12 +379,12 @@ namespace SPA.Windows
                                         break;
                                 }
                             }
-                            if (list2 != null)
+                            if (groupTag != null)
                             {
-                                BetweenControl control2 = control as BetweenControl;
-                                if (control2 != null)
+                                BetweenControl betweenControl = control as BetweenControl;
+                                if (betweenControl != null)
                                 {
-                                    control2.UpdateInputs();
+                                    betweenControl.UpdateInputs();
                                 }
                             }
                         }
@@ -394,9 +394,9 @@ namespace SPA.Windows
             // All error messages are shown together. Inputs that parsed have already been updated.
             // The window stays open on errors so the input can be corrected; setting DialogResult
             // closes it.
-            if (flag)
+            if (hasErrors)
             {
-                MessageBox.Show(str);
+                MessageBox.Show(errorText);
             }
             else
             {
