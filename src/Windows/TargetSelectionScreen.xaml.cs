@@ -158,17 +158,17 @@ namespace SPA.Windows
         /// <param name="e">The <see cref="System.Windows.Controls.SelectionChangedEventArgs"/> instance containing the event data.</param>
         private void listBoxTargets_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            IOutputRenderer regr = listBoxTargets.SelectedItem as IOutputRenderer;
-            if (regr != null)
+            IOutputRenderer renderer = listBoxTargets.SelectedItem as IOutputRenderer;
+            if (renderer != null)
             {
                 if (typedName == false)
                 {
                     // A renderer named Html would give the default name "Html Target".
-                    textBoxOutputName.Text = regr.RendererName + " Target";
+                    textBoxOutputName.Text = renderer.RendererName + " Target";
                 }
                 // Hidden, not Collapsed, keeps the row's height so the layout does not jump
                 // between types.
-                textBlockSettings.Visibility = regr.HasCustomSettings ? Visibility.Visible : Visibility.Hidden;
+                textBlockSettings.Visibility = renderer.HasCustomSettings ? Visibility.Visible : Visibility.Hidden;
             }
             else
                 textBlockSettings.Visibility = Visibility.Hidden;
@@ -181,21 +181,21 @@ namespace SPA.Windows
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
         private void hyperlinkSettings_Click(object sender, RoutedEventArgs e)
         {
-            IOutputRenderer regr = listBoxTargets.SelectedItem as IOutputRenderer;
-            Dictionary<string, string> target = new Dictionary<string, string>();
+            IOutputRenderer renderer = listBoxTargets.SelectedItem as IOutputRenderer;
+            Dictionary<string, string> settings = new Dictionary<string, string>();
             bool hadKey = false;
             // A renderer already configured gets its stored dictionary, so the form edits it in
             // place.
-            if (rendererSettings.ContainsKey(regr) == true)
+            if (rendererSettings.ContainsKey(renderer) == true)
             {
-                target = rendererSettings[regr];
+                settings = rendererSettings[renderer];
                 hadKey = true;
             }
             // A new dictionary is stored only when the form reports success; cancelling the first
             // time leaves the renderer unconfigured, and OK will keep asking for settings.
-            if (regr.ShowCustomSettingsForm(ref target) && hadKey == false)
+            if (renderer.ShowCustomSettingsForm(ref settings) && hadKey == false)
             {
-                rendererSettings.Add(regr, target);
+                rendererSettings.Add(renderer, settings);
             }
         }
     }
