@@ -53,10 +53,8 @@ namespace SPA.Windows
 			fd.CheckPathExists = true;
 			fd.ValidateNames = true;
 
-			bool? kt = fd.ShowDialog();
-
 			// A cancelled dialog leaves any name already entered unchanged.
-			if (kt == true)
+			if (fd.ShowDialog() == true)
 			{
 				ExportFileName = fd.FileName;
 			}
