@@ -175,17 +175,17 @@ namespace SPA.Windows
                 List<string> logFiles = new List<string>();
                 foreach (var fileName in logFilenames)
                 {
-                    string fn = GetAttachFilename(fileName);
-                    if (!string.IsNullOrEmpty(fn))
+                    string attachPath = GetAttachFilename(fileName);
+                    if (!string.IsNullOrEmpty(attachPath))
                     {
-                        logFiles.Add(fn);
+                        logFiles.Add(attachPath);
                     }
                 }
 
-                OutlookUtils out_utils = new OutlookUtils();
+                OutlookUtils outlookUtils = new OutlookUtils();
                 // Any exception while building or sending is caught below, and its message is
                 // shown to the user.
-                out_utils.SendSupportMessage("Project Analyzer Support", buildBody.ToString(), logFiles);
+                outlookUtils.SendSupportMessage("Project Analyzer Support", buildBody.ToString(), logFiles);
 
             }
             catch (System.Exception ex)
