@@ -133,8 +133,7 @@ namespace SPA
 
         private void UnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            object obj;
-            Monitor.Enter(obj = this._lock);
+            Monitor.Enter(this._lock);
             try
             {
                 // A true result ends the process with exit code 0. Otherwise the exception is
@@ -150,7 +149,7 @@ namespace SPA
             }
             finally
             {
-                Monitor.Exit(obj);
+                Monitor.Exit(this._lock);
             }
         }
 
@@ -167,7 +166,6 @@ namespace SPA
 
             public bool DoScore(string fileName)
             {
-                ThreadStart action = null;
                 this.GetInstance();
                 MasterWindow appWindow = App.AppWindow as MasterWindow;
                 // Returns false if no MasterWindow exists after GetInstance.
@@ -175,15 +173,10 @@ namespace SPA
                 {
                     return false;
                 }
-                Dispatcher dispatcher = appWindow.Dispatcher;
-                if (action == null)
-                {
-                    action = delegate {
-                        appWindow.DoScoreFileName(fileName);
-                    };
-                }
                 // Returns true once scoring is queued, before it has run.
-                dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
+                appWindow.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart) delegate {
+                    appWindow.DoScoreFileName(fileName);
+                });
                 return true;
             }
 
