@@ -62,7 +62,7 @@ namespace SPA
         {
             // Queued at Loaded priority so the splash signal is sent only after the dispatcher has
             // processed startup work at higher priorities.
-            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Loaded, (DispatcherOperationCallback) delegate(object param0) {
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Loaded, (DispatcherOperationCallback) delegate(object arg) {
                 this.CloseSplashScreen();
                 return null;
             }, this);
@@ -94,14 +94,14 @@ namespace SPA
                 {
                     return;
                 }
-                foreach (string str in e.Args)
+                foreach (string arg in e.Args)
                 {
                     // For "a|b|c", key "a" gets "b" and "c" is dropped. An argument with no '|' is
                     // ignored.
-                    string[] strArray = str.Split(new char[] { '|' });
-                    if (strArray.Length > 1)
+                    string[] parts = arg.Split(new char[] { '|' });
+                    if (parts.Length > 1)
                     {
-                        CommandLineArgs[strArray[0]] = strArray[1];
+                        CommandLineArgs[parts[0]] = parts[1];
                     }
                 }
             }
