@@ -143,17 +143,17 @@ namespace SPA.Controls
             if (chosenCriteria != null && chosenCriteria.Count != 0)
             {
                 // get the selected item index
-                int selctedIndex = (int)_usedItemsListBox.GetValue(ListBox.SelectedIndexProperty);
+                int selectedIndex = (int)_usedItemsListBox.GetValue(ListBox.SelectedIndexProperty);
                 // if the selected item is the first one, do nothing
-                if (selctedIndex < 1) return;
+                if (selectedIndex < 1) return;
                 // move up - by moving the selected item to the previous index
-                chosenCriteria.Move(selctedIndex, selctedIndex - 1);
+                chosenCriteria.Move(selectedIndex, selectedIndex - 1);
                 // After Move the item sits at its new index: moving index 3 up puts it at 2, so
                 // chosenCriteria[2] is scrolled into view.
                 ListBox lb = _usedItemsListBox as ListBox;
                 if (lb != null)
                 {
-                    lb.ScrollIntoView(chosenCriteria[selctedIndex - 1]);
+                    lb.ScrollIntoView(chosenCriteria[selectedIndex - 1]);
                 }
             }
         }
@@ -166,17 +166,17 @@ namespace SPA.Controls
             if (chosenCriteria != null && chosenCriteria.Count != 0)
             {
                 // get the selected item index
-                int selctedIndex = (int)_usedItemsListBox.GetValue(ListBox.SelectedIndexProperty);
+                int selectedIndex = (int)_usedItemsListBox.GetValue(ListBox.SelectedIndexProperty);
                 // if the item is last in the list, do nothing
-                if (selctedIndex < 0 || selctedIndex >= chosenCriteria.Count - 1) 
+                if (selectedIndex < 0 || selectedIndex >= chosenCriteria.Count - 1) 
                     return;
 
                 // move down - by moving the selected item to the next index.
-                chosenCriteria.Move(selctedIndex, selctedIndex + 1);
+                chosenCriteria.Move(selectedIndex, selectedIndex + 1);
                 ListBox lb = _usedItemsListBox as ListBox;
                 if (lb != null)
                 {
-                    lb.ScrollIntoView(chosenCriteria[selctedIndex + 1]);
+                    lb.ScrollIntoView(chosenCriteria[selectedIndex + 1]);
                 }
             }
         }
