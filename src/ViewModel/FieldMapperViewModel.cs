@@ -207,10 +207,10 @@ namespace SPA.ViewModel
 
             // Types must be the identical Type object returned for each name. Compatible but
             // different types are rejected.
-            Type mappedType = BelrovelTask.GetFieldType(sourceField);
-            Type fieldType = BelrovelTask.GetFieldType(destField);
+            Type sourceType = BelrovelTask.GetFieldType(sourceField);
+            Type destType = BelrovelTask.GetFieldType(destField);
 
-            if (mappedType != fieldType)
+            if (sourceType != destType)
                 return "Cannot map this field, source type does not match destination type";
             // An empty string means the map is allowed. Any other value is the message to show.
             return "";
