@@ -73,7 +73,7 @@ namespace SPA.ViewModel
             CannotDeleteText = "";
 
             CriteriaFileManager fileManager = new CriteriaFileManager();
-            var filePath = Path.Combine(Globals.AppDataPath, "CriteriaLibrary.xml");
+            var filePath = Path.Combine(Globals.AppDataPath, Globals.CriteriaLibraryFileName);
             var criteriaList = new List<Criteria>();
             // The criteria library is reread from disk on every call. If it holds no criteria, any
             // filter can be deleted.
