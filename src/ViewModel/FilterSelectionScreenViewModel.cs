@@ -79,7 +79,7 @@ namespace SPA.ViewModel
             // filter can be deleted.
             fileManager.Open(ref criteriaList, filePath, false);
 
-            bool isFilterOpen = true;
+            bool isFilterUnused = true;
             foreach (Criteria crit in criteriaList)
             {
                 // Only criteria scored from a custom filter count; IDs on criteria with other
@@ -92,25 +92,25 @@ namespace SPA.ViewModel
                         // use. IDs are compared as strings.
                         if (crit.AllCustomFilterID == filterItem.ID.ToString())
                         {
-                            isFilterOpen = false;
+                            isFilterUnused = false;
                         }
                     }
                     if (!String.IsNullOrEmpty(crit.CustomFilterID))
                     {
                         if (crit.CustomFilterID == filterItem.ID.ToString())
                         {
-                            isFilterOpen = false;
+                            isFilterUnused = false;
                         }
                     }
                 }
             }
 
-            if (!isFilterOpen)
+            if (!isFilterUnused)
             {
                 CannotDeleteText = "* Filter in use";
             }
 
-            return isFilterOpen;
+            return isFilterUnused;
         }
 
         public void Save()
