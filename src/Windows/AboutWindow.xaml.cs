@@ -59,7 +59,7 @@ namespace SPA.Windows
             Process.Start(info);
         }
 
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void buttonTest_Click(object sender, RoutedEventArgs e)
         {
             var dialog = new ErrorWindow()
             {

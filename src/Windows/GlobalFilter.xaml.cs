@@ -47,10 +47,10 @@ namespace SPA.Windows
 			// All three are cleared first so that exactly one ends up checked. Quick filter wins
 			// over the saved filter, and the project filter is the fallback.
 			radioButtonSPAFilter.IsChecked = false;
-			radioButtonCustomFilter.IsChecked = false;
+			radioButtonQuickFilter.IsChecked = false;
 			radioButtonProjectFilter.IsChecked = false;
 			if (projectSetItem.UseQuickFilter)
-				radioButtonCustomFilter.IsChecked = true;
+				radioButtonQuickFilter.IsChecked = true;
 			else if (projectSetItem.UseSPAFilter)
 				radioButtonSPAFilter.IsChecked = true;
 			else
@@ -114,7 +114,7 @@ namespace SPA.Windows
 		{
 			// Everything is first tied to the checkbox, then the lines below narrow each input to
 			// its own mode. The later assignments win.
-			radioButtonCustomFilter.IsEnabled = checkBoxUseGlobalFilter.IsChecked.Value;
+			radioButtonQuickFilter.IsEnabled = checkBoxUseGlobalFilter.IsChecked.Value;
 			radioButtonProjectFilter.IsEnabled = checkBoxUseGlobalFilter.IsChecked.Value;
 			radioButtonSPAFilter.IsEnabled = checkBoxUseGlobalFilter.IsChecked.Value;
 			comboBoxOperator.IsEnabled = checkBoxUseGlobalFilter.IsChecked.Value;
@@ -122,12 +122,12 @@ namespace SPA.Windows
 			comboBoxProjectFilter.IsEnabled = checkBoxUseGlobalFilter.IsChecked.Value;
 			comboBoxSPAFilter.IsEnabled = checkBoxUseGlobalFilter.IsChecked.Value;
 
-			comboBoxProjectField.IsEnabled = radioButtonCustomFilter.IsChecked.Value &&
+			comboBoxProjectField.IsEnabled = radioButtonQuickFilter.IsChecked.Value &&
 											 checkBoxUseGlobalFilter.IsChecked.Value;
-			comboBoxOperator.IsEnabled = radioButtonCustomFilter.IsChecked.Value &&
+			comboBoxOperator.IsEnabled = radioButtonQuickFilter.IsChecked.Value &&
 										 checkBoxUseGlobalFilter.IsChecked.Value;
 
-			textBoxQuickFilterValue.IsEnabled = radioButtonCustomFilter.IsChecked.Value &&
+			textBoxQuickFilterValue.IsEnabled = radioButtonQuickFilter.IsChecked.Value &&
 												checkBoxUseGlobalFilter.IsChecked.Value;
 
 			comboBoxProjectFilter.IsEnabled = radioButtonProjectFilter.IsChecked.Value &&
@@ -179,7 +179,7 @@ namespace SPA.Windows
 						return;
 					}
 				}
-				if (radioButtonCustomFilter.IsChecked == true)
+				if (radioButtonQuickFilter.IsChecked == true)
 				{
 					// Only the value text is required. The field and operator may still be
 					// unselected.
@@ -207,7 +207,7 @@ namespace SPA.Windows
 			// These controls are two-state and are set to true or false on load, so IsChecked is
 			// not null here.
 			UsingGlobalPrefilter = (bool) checkBoxUseGlobalFilter.IsChecked;
-			UseQuickFilter = (bool) radioButtonCustomFilter.IsChecked;
+			UseQuickFilter = (bool) radioButtonQuickFilter.IsChecked;
 			UseSPAFilter = (bool)radioButtonSPAFilter.IsChecked;
 
 			// Order matters: in saved filter mode the name is replaced below by the saved filter
@@ -237,7 +237,7 @@ namespace SPA.Windows
 			SetControls();
 		}
 
-		private void radioButtonCustomFilter_Checked(object sender, RoutedEventArgs e)
+		private void radioButtonQuickFilter_Checked(object sender, RoutedEventArgs e)
 		{
 			SetControls();
 		}
